@@ -1,0 +1,12 @@
+using Microsoft.Office.Interop.Excel;
+
+namespace CurvedNonogramsGenerator
+{
+    public class FileAnalizer
+    {
+        public FileAnalizer()
+        {
+
+        }
+    }
+}

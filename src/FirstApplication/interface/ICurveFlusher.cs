@@ -1,0 +1,9 @@
+using System.Collections.Generic;
+
+namespace CurvedNonogramsGenerator
+{
+    public interface ICurveFlusher
+    {
+        void FlushCurve(List<Point> controlpoints);
+    }
+}
