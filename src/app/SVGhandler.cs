@@ -223,7 +223,7 @@ namespace CurvedNonogramsGenerator
             
         }
 
-        public static void Output(string path, BezierArrangement arrangement, Markers markers, bool mark, Random r=null, int monoid = -1, double padding = 7)
+        public static void Output(string filepath, BezierArrangement arrangement, Markers markers, bool mark = true, Random r=null, int monoid = -1, double padding = 7)
         {
             Xml_SVG output = new Xml_SVG();
             if(arrangement.dcel.boundingrect != null)
@@ -254,7 +254,7 @@ namespace CurvedNonogramsGenerator
             List<Bezier> curves = arrangement.curves;
 
             XmlSerializer serializer = new XmlSerializer(typeof(Xml_SVG));
-            FileStream fs = new FileStream(path, FileMode.Create);
+            FileStream fs = new FileStream(filepath, FileMode.Create);
             List<Xml_G> gs = new List<Xml_G>();
 
             //the other stuff

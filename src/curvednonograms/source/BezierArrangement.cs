@@ -2017,7 +2017,7 @@ namespace CurvedNonogramsGenerator
                 if (!colorscheme.ContainsKey(b.PolyBezier.Name)) {
                     colorscheme.Add(b.PolyBezier.Name, color);
                 }
-                colors.markedbeziers.Add(new Tuple<Bezier, string>(b, colorscheme[b.PolyBezier.Name]));
+                colors.markedbeziers.Add((b, colorscheme[b.PolyBezier.Name]));
             }
             SVGhandler.Output(Program.OUTPUTDIR + "polies2.svg", this, colors, true, new Random(), 500);
 

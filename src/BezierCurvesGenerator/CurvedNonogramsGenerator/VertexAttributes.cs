@@ -1,0 +1,6 @@
+namespace CurvedNonogramsGenerator
+{
+    public class VertexAttributes
+    {
+    }
+}

@@ -1,9 +1,0 @@
-using System.Collections.Generic;
-
-namespace CurvedNonogramsGenerator
-{
-    public interface ICurveFlusher
-    {
-        void FlushCurve(List<Point> controlpoints);
-    }
-}
