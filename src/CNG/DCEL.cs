@@ -492,7 +492,7 @@ namespace CurvedNonogramsGenerator
                 leftmost = leftmost.Next;
             }
 
-            if (angle == 0 || angle >= 181)
+            if (angle == 0 || angle > 180)
             {
                 return false;
             }

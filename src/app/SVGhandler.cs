@@ -663,6 +663,7 @@ namespace CurvedNonogramsGenerator
 
 
                         lastpoint = data3[3];
+                        beziers.Add(new Bezier(data3, null, 0, new Point(0, 0, true), new Point(0, 0, true), null, false));
                         curveflusher.FlushCurve(data3);
                         continue;
                     case "C":
@@ -672,6 +673,7 @@ namespace CurvedNonogramsGenerator
                         data4.Add(new Point(double.Parse(cmds[++i], cult), double.Parse(cmds[++i], cult), false));
                         data4.Add(new Point(double.Parse(cmds[++i], cult), double.Parse(cmds[++i], cult), false));
                         lastpoint = data4[3];
+                        beziers.Add(new Bezier(data4, null, 0, new Point(0, 0, true), new Point(0, 0, true), null, false));
                         curveflusher.FlushCurve(data4);
                         continue;
                     case "q":
@@ -725,8 +727,9 @@ namespace CurvedNonogramsGenerator
                         Point p50 = AddPoints(lastpoint, new Point(double.Parse(cmds[i], cult), double.Parse(cmds[++i], cult), false));
                         Point p51 = AddPoints(lastpoint, new Point(double.Parse(cmds[++i], cult), double.Parse(cmds[++i], cult), false));
                         lastpoint = p51;
-                        pts.Add(transform.ApplyTransforms(p50));
-                        pts.Add(transform.ApplyTransforms(p51));
+                        pts.Add(p50);
+                        pts.Add(p51);
+                        beziers.Add(new Bezier(pts, null, 0, new Point(0, 0, true), new Point(0, 0, true), null, false));
                         curveflusher.FlushCurve(pts);
                         continue;
                     case "S":
@@ -742,8 +745,9 @@ namespace CurvedNonogramsGenerator
                         Point p50S = new Point(double.Parse(cmds[i], cult), double.Parse(cmds[++i], cult), false);
                         Point p51S = new Point(double.Parse(cmds[++i], cult), double.Parse(cmds[++i], cult), false);
                         lastpoint = p51S;
-                        ptsS.Add(transform.ApplyTransforms(p50S));
-                        ptsS.Add(transform.ApplyTransforms(p51S));
+                        ptsS.Add(p50S);
+                        ptsS.Add(p51S);
+                        beziers.Add(new Bezier(ptsS, null, 0, new Point(0, 0, true), new Point(0, 0, true), null, false));
                         curveflusher.FlushCurve(ptsS);
                         continue;
                     default:
