@@ -296,7 +296,7 @@ namespace CurvedNonogramsGenerator
                 if (movbez.IsEndSegment)
                 {
                     bool changecurve = true;
-                    if (movbezs[1].IsEndSegment)
+                    if (movbezs[1].IsEndSegment && movbezs[1] != movbez)
                     {
                         if (Program.ALLOWRECONNECTIONS)
                         {
