@@ -60,9 +60,20 @@ namespace CurvedNonogramsGenerator
             return GeomOperations.Normalize(GeomOperations.PointDiff(b.getControlPoint(3), b.getControlPoint(2)));
         }
 
-        protected static int NumberOfPairs(BezierArrangement arrangement, double ratio)
+        // connects floor(ratio x ECEs / 2) pairs, one a round as the strategy chooses; stops early when it finds none
+        protected static BezierArrangement ConnectRounds(BezierArrangement arrangement, double ratio, Func<BezierArrangement, BezierArrangement> round)
         {
-            return (int)Math.Floor(ratio * arrangement.unresolvedECEs.Count / 2);
+            int number = (int)Math.Floor(ratio * arrangement.unresolvedECEs.Count / 2);
+            for (int i = 0; i < number; i++)
+            {
+                BezierArrangement connected = round(arrangement);
+                if (connected == null)
+                {
+                    break;
+                }
+                arrangement = connected;
+            }
+            return arrangement;
         }
 
         // every two unresolved ECEs that don't lie at the same point
@@ -127,25 +138,8 @@ namespace CurvedNonogramsGenerator
     {
         public override BezierArrangement MakeConnectedArrangement(BezierArrangement arrangement, double ratio)
         {
-            int number = NumberOfPairs(arrangement, ratio);
-            for (int i = 0; i < number; i++)
-            {
-                BezierArrangement connected = null;
-                foreach (var pair in ECEPairs(arrangement).OrderBy(pair => Program.rand.Next()))
-                {
-                    connected = ConnectECEs(arrangement, pair);
-                    if (connected != null)
-                    {
-                        break;
-                    }
-                }
-                if (connected == null)
-                {
-                    break;
-                }
-                arrangement = connected;
-            }
-            return arrangement;
+            return ConnectRounds(arrangement, ratio, current => ECEPairs(current).OrderBy(pair => Program.rand.Next())
+                .Select(pair => ConnectECEs(current, pair)).FirstOrDefault(connected => connected != null));
         }
     }
 
@@ -163,17 +157,7 @@ namespace CurvedNonogramsGenerator
 
         public override BezierArrangement MakeConnectedArrangement(BezierArrangement arrangement, double ratio)
         {
-            int number = NumberOfPairs(arrangement, ratio);
-            for (int i = 0; i < number; i++)
-            {
-                BezierArrangement connected = LowestScoringConnection(arrangement, ECEPairs(arrangement), scorer);
-                if (connected == null)
-                {
-                    break;
-                }
-                arrangement = connected;
-            }
-            return arrangement;
+            return ConnectRounds(arrangement, ratio, current => LowestScoringConnection(current, ECEPairs(current), scorer));
         }
     }
 
@@ -191,26 +175,9 @@ namespace CurvedNonogramsGenerator
 
         public override BezierArrangement MakeConnectedArrangement(BezierArrangement arrangement, double ratio)
         {
-            int number = NumberOfPairs(arrangement, ratio);
-            for (int i = 0; i < number; i++)
-            {
-                BezierArrangement connected = null;
-                foreach ((string, Point) ece in arrangement.unresolvedECEs.OrderBy(ece => Program.rand.Next()).ToList())
-                {
-                    var pairs = ECEPairs(arrangement).Where(pair => pair.Item1.Equals(ece) || pair.Item2.Equals(ece)).ToList();
-                    connected = LowestScoringConnection(arrangement, pairs, scorer);
-                    if (connected != null)
-                    {
-                        break;
-                    }
-                }
-                if (connected == null)
-                {
-                    break;
-                }
-                arrangement = connected;
-            }
-            return arrangement;
+            return ConnectRounds(arrangement, ratio, current => current.unresolvedECEs.OrderBy(ece => Program.rand.Next()).ToList()
+                .Select(ece => LowestScoringConnection(current, ECEPairs(current).Where(pair => pair.Item1.Equals(ece) || pair.Item2.Equals(ece)).ToList(), scorer))
+                .FirstOrDefault(connected => connected != null));
         }
     }
 }
