@@ -30,6 +30,15 @@ namespace CurvedNonogramsGenerator.Tests
         }
 
         [Fact]
+        public void TheSmoothCurveCommandMirrorsThePreviousHandle()
+        {
+            // M 0,100 C 30,60 70,60 100,100 S 170,140 200,100, scaled by 5
+            BezierArrangement arrangement = Fixtures.Load(5, "smooth.svg");
+            PolyBezier chain = Assert.Single(arrangement.polybeziers);
+            Assert.Equal(new[] { new Point(500, 500), new Point(650, 700), new Point(850, 700), new Point(1000, 500) }, chain.getCurve(1).copyControlPoints());
+        }
+
+        [Fact]
         public void CommandLineRefusesBadArgumentsAndHelpStopsTheRun()
         {
             string dir = Fixtures.Reset(5);
