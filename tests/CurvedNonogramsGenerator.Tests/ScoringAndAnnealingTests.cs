@@ -102,5 +102,18 @@ namespace CurvedNonogramsGenerator.Tests
             }
             Assert.True(joints > 0);
         }
+
+        [Fact]
+        public void FaceAreaFollowsBrokenPiecesThatEndAtTheirCurvesStart()
+        {
+            // breaking the house's added curves leaves halfedges that end at t = 0 of their curve
+            BezierArrangement arrangement = Fixtures.RunAndLoad("house.svg", "-me", "temp=0", "seed=1");
+            ComboScorer scorer = Scorer(arrangement, "1,1,1,1,1,1");
+
+            arrangement.BreakArrangement(scorer);
+            ScoreBundle bundle = scorer.Score(arrangement);
+
+            Assert.True(bundle.scores.Single(score => score.Item1 == "FaceAreaScorer").Item2 > 0);
+        }
     }
 }

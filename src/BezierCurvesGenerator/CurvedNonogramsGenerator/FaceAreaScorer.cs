@@ -75,7 +75,7 @@ namespace CurvedNonogramsGenerator
                             Point lastpoint = corbez[t1];
                             for (int i = 1; i <= NUMLINES; i++)
                             {
-                                double t = t1 + i * delt;
+                                double t = i == NUMLINES ? t2 : t1 + i * delt;
                                 Point point = corbez[t];
                                 double area = (lastpoint.x - point.x) * (lastpoint.y + point.y) * 0.5;
                                 facearea += area;
