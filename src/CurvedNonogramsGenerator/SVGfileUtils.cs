@@ -211,14 +211,14 @@ namespace CurvedNonogramsGenerator
                 if (transformstr == "") continue;
                 string[] split = transformstr.Split('(');
                 string tr = split[0];
-                string[] inner = split[1].Split(',');
+                string[] inner = split[1].Split(new char[] { ',', ' ', '\t', '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries);
                 string type = System.Text.RegularExpressions.Regex.Replace(tr, @"[,\s]", string.Empty);
                 Transform thist;
                 switch (type)
                 {
                     case ("translate"):
-                        if(inner.Count() != 2) ExceptionLogger.LogException(new Exception("invalid transformation " + str));
-                        thist = new Transform(1, 0, 0, 1, Double.Parse(inner[0], cult), Double.Parse(inner[1], cult));
+                        if(inner.Count() != 1 && inner.Count() != 2) ExceptionLogger.LogException(new Exception("invalid transformation " + str));
+                        thist = new Transform(1, 0, 0, 1, Double.Parse(inner[0], cult), inner.Count() == 2 ? Double.Parse(inner[1], cult) : 0);
                         break;
                     case ("matrix"):
                         if (inner.Count() != 6) ExceptionLogger.LogException(new Exception("invalid transformation " + str));
@@ -227,9 +227,9 @@ namespace CurvedNonogramsGenerator
                                                Double.Parse(inner[4], cult), Double.Parse(inner[5], cult));
                         break;
                     case ("scale"):
-                        if (inner.Count() != 2) ExceptionLogger.LogException(new Exception("invalid transformation " + str));
+                        if (inner.Count() != 1 && inner.Count() != 2) ExceptionLogger.LogException(new Exception("invalid transformation " + str));
                         thist = new Transform(Double.Parse(inner[0], cult), 0,
-                                              0, Double.Parse(inner[1], cult),
+                                              0, Double.Parse(inner[inner.Count() - 1], cult),
                                               0, 0);
                         break;
                     default:

@@ -46,8 +46,11 @@ namespace CurvedNonogramsGenerator
                 return null;
             }
 
-            Xml_SVG SVGfile = (Xml_SVG)serializer.Deserialize(fs);
-            fs.Close();
+            Xml_SVG SVGfile;
+            using (fs)
+            {
+                SVGfile = (Xml_SVG)serializer.Deserialize(fs);
+            }
 
             Transform usedtransform = Transform.Identity;
             var coords = findBoundingRect(SVGfile, Transform.Identity);
@@ -254,7 +257,6 @@ namespace CurvedNonogramsGenerator
             List<Bezier> curves = arrangement.curves;
 
             XmlSerializer serializer = new XmlSerializer(typeof(Xml_SVG));
-            FileStream fs = new FileStream(filepath, FileMode.Create);
             List<Xml_G> gs = new List<Xml_G>();
 
             //the other stuff
@@ -422,7 +424,7 @@ namespace CurvedNonogramsGenerator
                 }
                 else
                 {
-                    d.Add("C");
+                    d.Add(item.Number_of_control_points == 3 ? "Q" : "C");
                 }
                 
                 for (int i = 1; i < item.Number_of_control_points; i++)
@@ -511,9 +513,10 @@ namespace CurvedNonogramsGenerator
             output.gs[0].circles = circles.ToArray();
             output.gs[0].texts = texts.ToArray();
             
-            serializer.Serialize(fs, output);
-            fs.Flush();
-            fs.Close();
+            using (FileStream fs = new FileStream(filepath, FileMode.Create))
+            {
+                serializer.Serialize(fs, output);
+            }
         }
 
         private static List<string> _HomogenizePath(Xml_Path p)
@@ -522,7 +525,7 @@ namespace CurvedNonogramsGenerator
             foreach (string str in p.d)
             {
                 string trimesque = str.Replace(',', ' ');
-                var regex = Regex.Matches(trimesque, @"([A-Za-z])|(\-?[0-9]+(\.[0-9]*)?)");
+                var regex = Regex.Matches(trimesque, @"([A-DF-Za-df-z])|([-+]?([0-9]+(\.[0-9]*)?|\.[0-9]+)([eE][-+]?[0-9]+)?)");
                 foreach (var item in regex)
                 {
                     cmds.Add(item.ToString());
@@ -715,14 +718,11 @@ namespace CurvedNonogramsGenerator
                         curveflusher.FlushCurve(data7);
                         continue;
                     case "s":
-                        if (chsmooth)
-                        {
-                            goto case "q";
-                        }
-                        Bezier lastcurve = beziers.Last();
+                        // without a cubic before it, the first handle is the current point
+                        Bezier lastcurve = chsmooth ? null : beziers.Last();
                         List<Point> pts = new List<Point>();
-                        pts.Add(lastcurve.getControlPoint(3));
-                        Point mirrored = MirrorPoint(lastcurve.getControlPoint(2), lastcurve.getControlPoint(3));
+                        pts.Add(lastpoint);
+                        Point mirrored = chsmooth ? lastpoint : MirrorPoint(lastcurve.getControlPoint(2), lastcurve.getControlPoint(3));
                         pts.Add(mirrored);
                         Point p50 = AddPoints(lastpoint, new Point(double.Parse(cmds[i], cult), double.Parse(cmds[++i], cult), false));
                         Point p51 = AddPoints(lastpoint, new Point(double.Parse(cmds[++i], cult), double.Parse(cmds[++i], cult), false));
@@ -733,14 +733,10 @@ namespace CurvedNonogramsGenerator
                         curveflusher.FlushCurve(pts);
                         continue;
                     case "S":
-                        if (chsmooth)
-                        {
-                            goto case "Q";
-                        }
-                        Bezier lastcurveS = beziers.Last();
+                        Bezier lastcurveS = chsmooth ? null : beziers.Last();
                         List<Point> ptsS = new List<Point>();
-                        ptsS.Add(lastcurveS.getControlPoint(3));
-                        Point ms = MirrorPoint(lastcurveS.getControlPoint(2), lastcurveS.getControlPoint(3));
+                        ptsS.Add(lastpoint);
+                        Point ms = chsmooth ? lastpoint : MirrorPoint(lastcurveS.getControlPoint(2), lastcurveS.getControlPoint(3));
                         ptsS.Add(ms);
                         Point p50S = new Point(double.Parse(cmds[i], cult), double.Parse(cmds[++i], cult), false);
                         Point p51S = new Point(double.Parse(cmds[++i], cult), double.Parse(cmds[++i], cult), false);
@@ -858,7 +854,7 @@ namespace CurvedNonogramsGenerator
                 }
             }
 
-            throw new Exception("Property not found");
+            return "none"; // an unset stroke or fill is none
         }
 
 

@@ -16,7 +16,6 @@ namespace CurvedNonogramsGenerator
         public static void SaveFullArrangement(string path, BezierArrangement arrangement)
         {
             XmlSerializer ser = new XmlSerializer(typeof(XML_BezierArrangement));
-            FileStream fs = new FileStream(path, FileMode.Create);
 
             XML_BezierArrangement bez = new XML_BezierArrangement();
             bez.width = SVGhandler.WIDTH;
@@ -196,9 +195,10 @@ namespace CurvedNonogramsGenerator
             bez.ECEpoints = xml_ECEpts.ToArray();
             bez.unresolvedECEs = xml_uresECE.ToArray();
 
-            ser.Serialize(fs, bez);
-            fs.Flush();
-            fs.Close();
+            using (FileStream fs = new FileStream(path, FileMode.Create))
+            {
+                ser.Serialize(fs, bez);
+            }
         }
 
         /// <summary>Loads the arrangement from previously saved xml-file.</summary>
@@ -217,8 +217,11 @@ namespace CurvedNonogramsGenerator
                 return null;
             }
             var settings = new XmlReaderSettings { DtdProcessing = DtdProcessing.Prohibit, XmlResolver = null };
-            XML_BezierArrangement bez = (XML_BezierArrangement)ser.Deserialize(XmlReader.Create(fs, settings));
-            fs.Close();
+            XML_BezierArrangement bez;
+            using (fs)
+            {
+                bez = (XML_BezierArrangement)ser.Deserialize(XmlReader.Create(fs, settings));
+            }
 
             SVGhandler.WIDTH = bez.width;
             SVGhandler.HEIGHT = bez.height;
