@@ -214,7 +214,7 @@ namespace CurvedNonogramsGenerator
                         {
                             leftmost = leftmost.Next;
                         }
-                        else if (angle < 180)
+                        else if (angle != 0 && angle < 180)
                         {
                             //means it's on an outer boundary
                             Face newf = new Face(Program.nextId++);
@@ -300,7 +300,7 @@ namespace CurvedNonogramsGenerator
                             else
                             {
                                 alldone = false;
-                                return;
+                                continue;
                             }
                         }
                     }
@@ -1156,7 +1156,7 @@ namespace CurvedNonogramsGenerator
 
             if (e.Data != null && e.Data.Count > 0)
             {
-                data = new System.Xml.Linq.XElement("Data", (e.Data as Dictionary<string, string>).Select(keyValue => new System.Xml.Linq.XElement(keyValue.Key, keyValue.Value)));
+                data = new System.Xml.Linq.XElement("Data", e.Data.Cast<System.Collections.DictionaryEntry>().Select(keyValue => new System.Xml.Linq.XElement(keyValue.Key.ToString(), keyValue.Value)));
             }
 
             stacktrace = e.StackTrace;

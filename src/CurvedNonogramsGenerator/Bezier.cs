@@ -750,7 +750,7 @@ namespace CurvedNonogramsGenerator
 			{
 				ExceptionLogger.LogException(new Exception("invalid number of points"));
 			}
-			return new List<Point>() { pts[0], new Point(((1.0 / 3.0) * pts[0].x) + ((2.0 / 3.0) * pts[1].x), ((1.0 / 3.0) * pts[0].y) + ((2.0 / 3.0) * pts[1].y)), new Point((1.0 / 3.0) * pts[1].x + (2.0 / 3.0) * pts[2].x, (1.0 / 3.0) * pts[1].y + (2.0 / 3.0) * pts[2].y), pts[2] };
+			return new List<Point>() { pts[0], new Point(((1.0 / 3.0) * pts[0].x) + ((2.0 / 3.0) * pts[1].x), ((1.0 / 3.0) * pts[0].y) + ((2.0 / 3.0) * pts[1].y)), new Point((2.0 / 3.0) * pts[1].x + (1.0 / 3.0) * pts[2].x, (2.0 / 3.0) * pts[1].y + (1.0 / 3.0) * pts[2].y), pts[2] };
 		}
 
 		public double AngleAt(double t)

@@ -7,7 +7,7 @@ namespace CurvedNonogramsGenerator
     {
         private Point pos;
         private HalfEdge incedentEdge;
-        private VertexAttributes attributes;
+        private VertexAttributes attributes = new VertexAttributes();
         public int index;
 
 

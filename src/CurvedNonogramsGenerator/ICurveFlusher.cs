@@ -273,23 +273,26 @@ namespace CurvedNonogramsGenerator
             bool snappedcp3 = false;
             double mindist1 = double.MaxValue;
             double mindist2 = double.MaxValue;
+            // each end snaps to the nearest point to its own position
+            Point cp0 = bez.getControlPoint(0);
+            Point cp3 = bez.getControlPoint(bez.Number_of_control_points - 1);
             foreach (Point init in SVGhandler.initverts)
             {
-                double dist1 = GeomOperations.PointDistance(init, bez.getControlPoint(0));
-                if (dist1 < mindist1) mindist1 = dist1;
-                if (dist1 < SVGhandler.CPTSNAPDISTANCE)
+                double dist1 = GeomOperations.PointDistance(init, cp0);
+                if (dist1 < SVGhandler.CPTSNAPDISTANCE && dist1 < mindist1)
                 {
                     bez.setControlPoint(0, init);
                     snappedcp0 = true;
                 }
+                if (dist1 < mindist1) mindist1 = dist1;
 
-                double dist2 = GeomOperations.PointDistance(init, bez.getControlPoint(bez.Number_of_control_points - 1));
-                if (dist2 < mindist2) mindist2 = dist2;
-                if (dist2 < SVGhandler.CPTSNAPDISTANCE)
+                double dist2 = GeomOperations.PointDistance(init, cp3);
+                if (dist2 < SVGhandler.CPTSNAPDISTANCE && dist2 < mindist2)
                 {
                     bez.setControlPoint(bez.Number_of_control_points - 1, init);
                     snappedcp3 = true;
                 }
+                if (dist2 < mindist2) mindist2 = dist2;
             }
 
             if (add)

@@ -40,6 +40,13 @@ namespace CurvedNonogramsGenerator.Tests
             Assert.False(Fixtures.OnFrame(split, bend));
             Assert.All(split.unresolvedECEs, ece => Assert.True(split.findBezier(ece.Item1).IsEndSegment));
             Assert.True(IntegrityChecker.CheckEverything(split, false));
+
+            // a curve that turns back and forth has two bends of its own, each split apart
+            BezierArrangement zig = Fixtures.RunAndLoad("zig.svg", "-me", "-sic", "-dre", "temp=0", "seed=5");
+            List<Point> bends = zig.unresolvedECEs.Select(ece => ece.Item2).Distinct().ToList();
+            Assert.Equal(2, bends.Count);
+            Assert.Equal(3, zig.polybeziers.Count);
+            Assert.InRange(GeomOperations.PointDistance(bends[0], bends[1]), 100, 200);
         }
 
         [Fact]
@@ -83,6 +90,33 @@ namespace CurvedNonogramsGenerator.Tests
             Assert.NotNull(Assert.Single(frameFace.InnerComponents).Attributes.CorrespondingBezier);
             Assert.Single(bounded, f => f.OuterComponent.Attributes.CorrespondingBezier != null);
             Assert.True(IntegrityChecker.CheckEverything(arrangement, false));
+        }
+
+        [Fact]
+        public void LoosePiecesBecomeHolesOfTheFaceAroundThem()
+        {
+            // two loose segments inside the frame, the right one first: it waits for the face of the left one
+            Fixtures.Reset(5);
+            DCEL dcel = new BezierArrangement().dcel;
+            Point[] corners = { new Point(0, 0), new Point(1000, 0), new Point(1000, 1000), new Point(0, 1000) };
+            List<Edge> edges = new List<Edge>() { new Edge(new Point(500, 500), new Point(700, 500)), new Edge(new Point(100, 500), new Point(300, 500)) };
+            edges.AddRange(corners.Select((corner, i) => new Edge(corner, corners[(i + 1) % 4])));
+            DCEL.makeHalfEdges(edges, out _, out List<HalfEdge> halfedges, true);
+            halfedges.ForEach(dcel.AddHeToList);
+
+            dcel.MakeFaces();
+
+            Face inside = Assert.Single(dcel.FaceList, f => f.OuterComponent != null);
+            Assert.Equal(2, inside.InnerComponents.Count);
+            Assert.All(halfedges.Take(4), he => Assert.Same(inside, he.IncedentFace));
+        }
+
+        [Fact]
+        public void CollinearStraightEdgesMeetAtTheirSharedEnd()
+        {
+            Point end = GeomOperations.intersectStraightEdges(new Point(0, 0), new Point(10, 0), new Point(10, 0), new Point(20, 0));
+            Assert.False(end.nullpoint);
+            Assert.Equal(new Point(10, 0), end);
         }
 
         [Fact]

@@ -39,6 +39,32 @@ namespace CurvedNonogramsGenerator.Tests
         }
 
         [Fact]
+        public void QuadraticsAndOneArgumentTransformsLoadAsDrawn()
+        {
+            // M 0,50 Q 50,0 100,50 under scale(2) and translate(0 0), scaled by 5: the cubic's handles lie 2/3 of the way to the control point
+            Bezier curve = Assert.Single(Fixtures.Load(5, "quad.svg").curves);
+            Point[] expected = { new Point(0, 500), new Point(1000.0 / 3, 500.0 / 3), new Point(2000.0 / 3, 500.0 / 3), new Point(1000, 500) };
+            Assert.All(expected.Zip(curve.copyControlPoints()), pair => Assert.InRange(GeomOperations.PointDistance(pair.First, pair.Second), 0, 1e-6));
+        }
+
+        [Fact]
+        public void ArcsFollowTheirFlagsAndRadii()
+        {
+            Fixtures.Reset(5);
+            Point none = new Point(0, 0, true);
+            Func<List<Point>, Point> middle = cpts => new Bezier(cpts, null, 0, none, none, null, false)[0.5];
+            // the large arc about (100,100) from (100,0) to (0,100)
+            Point large = middle(GeomOperations.GetControlPointsFromArc(new Point(100, 0), 100, 100, 0, true, true, new Point(0, 100)));
+            Assert.InRange(GeomOperations.PointDistance(large, new Point(100 + 50 * Math.Sqrt(2), 100 + 50 * Math.Sqrt(2))), 0, 1);
+            // radii of 10 are scaled up to the half circle over (0,0)-(100,0)
+            Point scaled = middle(GeomOperations.GetControlPointsFromArc(new Point(0, 0), 10, 10, 0, false, true, new Point(100, 0)));
+            Assert.InRange(GeomOperations.PointDistance(scaled, new Point(50, -50)), 0, 1);
+            // the ellipse 200 by 100 from -45 to 45 degrees of its parameter passes through its end (200,0)
+            Point a = new Point(100 * Math.Sqrt(2), -50 * Math.Sqrt(2)), b = new Point(100 * Math.Sqrt(2), 50 * Math.Sqrt(2));
+            Assert.InRange(GeomOperations.PointDistance(middle(GeomOperations.GetControlPointsFromArc(a, 200, 100, 0, false, true, b)), new Point(200, 0)), 0, 1);
+        }
+
+        [Fact]
         public void CommandLineRefusesBadArgumentsAndHelpStopsTheRun()
         {
             string dir = Fixtures.Reset(5);

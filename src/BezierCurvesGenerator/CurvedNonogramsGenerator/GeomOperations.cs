@@ -31,7 +31,7 @@ namespace CurvedNonogramsGenerator
                     return s1;
                 }
 
-                if(e1.Equals(s1) || e1.Equals(e2))
+                if(e1.Equals(s2) || e1.Equals(e2))
                 {
                     return e1;
                 }
@@ -216,13 +216,11 @@ namespace CurvedNonogramsGenerator
             double num = rx * rx * ry * ry - rx * rx * ydiff * ydiff - ry * ry * xdiff * xdiff;
             if (num < 0)
             {
-                if (num < -1)
-                {
-                    ExceptionLogger.LogException(new Exception("Error converting arc"));
-                } else
-                {
-                    num = 0; // prohibit celing to imaginary numbers
-                }
+                // radii too small to reach the end point are scaled up until they just do
+                double scale = Math.Sqrt(xdiff * xdiff / (rx * rx) + ydiff * ydiff / (ry * ry));
+                rx = rx * scale;
+                ry = ry * scale;
+                num = 0; // prohibit celing to imaginary numbers
             }
             double den = rx * rx * ydiff * ydiff + ry * ry * xdiff * xdiff;
 
@@ -245,6 +243,8 @@ namespace CurvedNonogramsGenerator
                 numdomain = -1 * numdomain;
             }
             double domain = (numdomain) % 360;
+            if (!fs && domain > 0) domain -= 360;
+            if (fs && domain < 0) domain += 360;
             
 
 
@@ -261,8 +261,9 @@ namespace CurvedNonogramsGenerator
             double endrad = startrad + (domain * (Math.PI / 180));
 
 
-            double startAngle = Math.Atan2(Math.Sin(startrad) / ry, Math.Cos(startrad) / rx);
-            double endAngle = Math.Atan2(Math.Sin(endrad) / ry, Math.Cos(endrad) / rx);
+            // both are already angles of the ellipse's parametrization
+            double startAngle = startrad;
+            double endAngle = endrad;
 
             double derivx = -1 * rx * Math.Cos(thetarad) * Math.Sin(startAngle) - ry * Math.Sin(thetarad) * Math.Cos(startAngle);
             double derivy = -1 * rx * Math.Sin(thetarad) * Math.Sin(startAngle) + ry * Math.Cos(thetarad) * Math.Cos(startAngle);
@@ -274,7 +275,7 @@ namespace CurvedNonogramsGenerator
 
             Point endD = new Point(derivx2, derivy2, false);
 
-            double factor = Math.Sin(endAngle - startAngle) * ((Math.Sqrt(4 + (3 * Math.Pow(Math.Tan((endAngle - startAngle) / 2), 2))) - 1) / 3); //from paper
+            double factor = 4.0 / 3.0 * Math.Tan((endAngle - startAngle) / 4); // one cubic for the whole sweep, also past 180 degrees
 
             Point b1 = GeomOperations.AddPoints(p1,GeomOperations.ScalePoint(startD, factor));
             result.Add(b1);

@@ -158,7 +158,7 @@ namespace CurvedNonogramsGenerator
                 {
                     return null;
                 }
-                return "e" + this.Origin.index + this.Target.index;
+                return "e" + this.Origin.index + "_" + this.Target.index;
             }
         }
 

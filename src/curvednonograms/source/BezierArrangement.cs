@@ -265,7 +265,7 @@ namespace CurvedNonogramsGenerator
                                             double t = bez.ClosestT(cross);
                                             double ot = omnhe.Attributes.CorrespondingBezier.ClosestT(cross);
                                             if (GeomOperations.VectorLength(GeomOperations.PointDiff(bez[t], omnhe.Attributes.CorrespondingBezier[ot])) < 1) {
-                                                return true;
+                                                return false;
                                             }
                                             HalfEdge bad = chkhe;
                                             if (omnhe.Length > chkhe.Length) bad = omnhe;
@@ -296,7 +296,7 @@ namespace CurvedNonogramsGenerator
                             dcel.MakeFace(he);
                         }
                     }
-                } catch (Exception) { return true; }
+                } catch (Exception) { return false; }
 
                 return true;
             } catch (Exception e) {
@@ -839,7 +839,7 @@ namespace CurvedNonogramsGenerator
                             Point close = points[k - 1];
                             Point overlapping = b[tmid];
                             if (Math.Abs(GeomOperations.VectorAngle(overlapping, origin, overlapping, close) - 180) > ECESPLITCURVETHRESHOLD) {
-                                if (candidates.Count == 0 || tmid - candidates.Last().Item2 > 2) {
+                                if (candidates.Count == 0 || tmid - candidates.Last().Item2 > 0.02) {
                                     candidates.Add((tmid, tmid));
                                 } else {
                                     var m = (candidates.Last().Item1, tmid);
