@@ -102,7 +102,7 @@ namespace CurvedNonogramsGenerator
             bool check = false;
             for (int h = t1; h <= t2; h++)
             {
-                if (Fix(h, j - 1) == Mbool.True && CheckDoubles(h + 1, i, (GAMMA)d.GetSegment(j).sigma))
+                if (CheckDoubles(h + 1, i, (GAMMA)d.GetSegment(j).sigma) && Fix(h, j - 1) == Mbool.True)
                 {
                     for (int k = h + 1; k <= i; k++)
                     {

@@ -359,7 +359,7 @@ namespace CurvedNonogramsGenerator
                         double timer = Program.timer.GetMillisecondsSinceLastChecked();
                         Program.timer.Log(timer, "Succesfully made neighbor and accepted", neighborscore, T);
 
-                        if (odds != 1)
+                        if (odds != 1 || neighborscore.sum < currentscore.sum)
                         {
                             noimprovmeentcounter = 0;
                         }
@@ -539,7 +539,6 @@ namespace CurvedNonogramsGenerator
                     double timer = Program.timer.GetMillisecondsSinceLastChecked();
                     Program.timer.Log(timer, "unsuccessfully moved pair", new ScoreBundle(new List<(string, double)>()), -1);
                     currentbest = BezierArrangement.CopyArrangement(orig);
-                    i--;
                     continue;
                 }
 
@@ -568,7 +567,6 @@ namespace CurvedNonogramsGenerator
                     double timer = Program.timer.GetMillisecondsSinceLastChecked();
                     Program.timer.Log(timer, "unsuccessfully moved pair", new ScoreBundle(new List<(string, double)>()), -1);
                     currentbest = BezierArrangement.CopyArrangement(orig);
-                    i--;
                     continue;
                 }
 

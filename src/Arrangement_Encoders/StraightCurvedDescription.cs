@@ -92,6 +92,11 @@ namespace CurvedNonogramsGenerator
                     ret = ret.Remove(ret.Count() - 1);
                 }
 
+                if (ret.Count() == 0)
+                {
+                    return "0";
+                }
+
                 return ret;
             }
         }

@@ -77,6 +77,8 @@ namespace CurvedNonogramsGenerator.Tests
             Description one = Clue(W, B, W);
             Assert.Equal(new[] { G.Unknown, G.Unknown, G.Unknown }, LineSolver.Settle(unknown, one, new List<(int, int)>()));
             Assert.Equal(new[] { G.White, G.Black, G.White }, LineSolver.Settle(unknown, one, new List<(int, int)>() { (0, 2) }));
+            // when the last two are one face, the black one is the first
+            Assert.Equal(new[] { G.Black, G.White, G.White }, LineSolver.Settle(unknown, Clue(B, W, W), new List<(int, int)>() { (1, 2) }));
         }
 
         [Fact]

@@ -27,6 +27,12 @@ namespace CurvedNonogramsGenerator.Tests
             Assert.True(bundle.scores[0].Item2 > 0);
             Assert.Contains(scorer.GetMarkers().markedvertices, marked => marked.Item2 == VertexAngleScorer.COLOR);
             Assert.Equal(0, ComboScorer.FromStrings(Program.HandleThresholdString(Program.THRESHOLDSTRING, arrangement.dcel.boundingrect), Program.WEIGHTSTRING).Score(arrangement).sum);
+
+            // -wone weighs every scorer
+            string weights = Program.WEIGHTSTRING;
+            Program.ParseCommandLineArguments(new[] { "indir=" + Program.OUTPUTDIR, "file=lens.svg", "-wone" });
+            Assert.Equal(5, Scorer(arrangement, Program.WEIGHTSTRING).Score(arrangement).scores.Count);
+            Program.WEIGHTSTRING = weights;
         }
 
         [Fact]

@@ -506,7 +506,8 @@ namespace CurvedNonogramsGenerator
                         MAKEECES = true;
                         break;
                     case "-am":
-                        string extension = INFILE.Split('.')[1].Trim();
+                        if (!filesows) { Console.WriteLine("invalid ordering of arguments"); ExceptionLogger.LogException(new Exception("Invalid ordering of arguments")); }
+                        string extension = System.IO.Path.GetExtension(INFILE).TrimStart('.').Trim();
                         if (extension=="svg")
                         {
                             LOADMODE = 0;
@@ -536,7 +537,7 @@ namespace CurvedNonogramsGenerator
                         indirset = true;
                         break;
                     case "-wone":
-                        WEIGHTSTRING = "1,1,1,1";
+                        WEIGHTSTRING = "1,1,1,1,1,1,1";
                         break;
                     case "-npsi":
                         ALLOWPOLYINTERSECTS = false;
