@@ -719,10 +719,9 @@ namespace CurvedNonogramsGenerator
                         continue;
                     case "s":
                         // without a cubic before it, the first handle is the current point
-                        Bezier lastcurve = chsmooth ? null : beziers.Last();
                         List<Point> pts = new List<Point>();
                         pts.Add(lastpoint);
-                        Point mirrored = chsmooth ? lastpoint : MirrorPoint(lastcurve.getControlPoint(2), lastcurve.getControlPoint(3));
+                        Point mirrored = chsmooth ? lastpoint : MirrorPoint(beziers.Last().getControlPoint(2), lastpoint);
                         pts.Add(mirrored);
                         Point p50 = AddPoints(lastpoint, new Point(double.Parse(cmds[i], cult), double.Parse(cmds[++i], cult), false));
                         Point p51 = AddPoints(lastpoint, new Point(double.Parse(cmds[++i], cult), double.Parse(cmds[++i], cult), false));
@@ -733,10 +732,9 @@ namespace CurvedNonogramsGenerator
                         curveflusher.FlushCurve(pts);
                         continue;
                     case "S":
-                        Bezier lastcurveS = chsmooth ? null : beziers.Last();
                         List<Point> ptsS = new List<Point>();
                         ptsS.Add(lastpoint);
-                        Point ms = chsmooth ? lastpoint : MirrorPoint(lastcurveS.getControlPoint(2), lastcurveS.getControlPoint(3));
+                        Point ms = chsmooth ? lastpoint : MirrorPoint(beziers.Last().getControlPoint(2), lastpoint);
                         ptsS.Add(ms);
                         Point p50S = new Point(double.Parse(cmds[i], cult), double.Parse(cmds[++i], cult), false);
                         Point p51S = new Point(double.Parse(cmds[++i], cult), double.Parse(cmds[++i], cult), false);
