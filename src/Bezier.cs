@@ -7,8 +7,8 @@ namespace CurvedNonogramsGenerator
 {
 	public class Bezier
 	{
-		public static double CASTLEJAUPRECISION = 0.27;
-		public static double CASTLEJAUDISTANCE = 5;
+		public static double CASTELJAUPRECISION = 0.27;
+		public static double CASTELJAUDISTANCE = 5;
 		public static double ANGLEBUFFER = 0.1;
 
 		public static double LKPARRAYSIZE = 2000;
@@ -417,27 +417,27 @@ namespace CurvedNonogramsGenerator
 
 			rootst.Add(0);
 			rootst.Add(1);
-			double p0x = double.MinValue;
-			double p0y = double.MinValue;
-			double p0z = double.MaxValue;
-			double p1z = double.MaxValue;
+			double maxx = double.MinValue;
+			double maxy = double.MinValue;
+			double minx = double.MaxValue;
+			double miny = double.MaxValue;
 
 
 			foreach (double root in rootst)
 			{
 				Point rt = b[root];
-				if (rt.x > p0x) p0x = rt.x;
-				if (rt.x < p0z) p0z = rt.x;
-				if (rt.y > p0y) p0y = rt.y;
-				if (rt.y < p1z) p1z = rt.y;
+				if (rt.x > maxx) maxx = rt.x;
+				if (rt.x < minx) minx = rt.x;
+				if (rt.y > maxy) maxy = rt.y;
+				if (rt.y < miny) miny = rt.y;
 			}
 
 			Xml_Rect rect = new Xml_Rect();
 			rect.id = "rect" + Program.nextId++;
-			rect.x = p0z;
-			rect.y = p1z;
-			rect.width = p0x - p0z;
-			rect.height = p0y - p1z;
+			rect.x = minx;
+			rect.y = miny;
+			rect.width = maxx - minx;
+			rect.height = maxy - miny;
 			rect.style = "opacity:0.1;fill:none;stroke:#000000;stroke-width:1";
 			return rect;
 		}
@@ -616,7 +616,7 @@ namespace CurvedNonogramsGenerator
 			{
 				return result;
 			}
-			if (rect1.height * rect1.width < CASTLEJAUPRECISION)
+			if (rect1.height * rect1.width < CASTELJAUPRECISION)
 			{
 				Point intersect = new Point(rect1.x + rect1.width / 2, rect1.y + rect1.height / 2);
 				result.Add(intersect);
@@ -645,7 +645,7 @@ namespace CurvedNonogramsGenerator
 				bool add = true;
 				for (int k = 0; k < result.Count(); k++)
 				{
-					if (GeomOperations.VectorLength(GeomOperations.PointDiff(intersections[i], result[k])) < CASTLEJAUDISTANCE)
+					if (GeomOperations.VectorLength(GeomOperations.PointDiff(intersections[i], result[k])) < CASTELJAUDISTANCE)
 					{
 						//check if they're actually adjacent on either curve:
 						int verif = 0;
@@ -656,7 +656,7 @@ namespace CurvedNonogramsGenerator
 						{
 							double t1 = b.ClosestT(intersections[i]);
 							double t2 = b.ClosestT(result[k]);
-							if (b.DistanceAlongCurve(t1, t2) < CASTLEJAUDISTANCE) verif++;
+							if (b.DistanceAlongCurve(t1, t2) < CASTELJAUDISTANCE) verif++;
 						}
 						if (verif >= bs.Count())
 						{

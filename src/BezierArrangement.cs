@@ -249,10 +249,10 @@ namespace CurvedNonogramsGenerator
 
                 // allign new omn vertex with curve
                 bool done = false;
-                int reallys = 0;
+                int loopcounter = 0;
                 while (!done) {
-                    reallys++;
-                    if (reallys > 5000) ExceptionLogger.LogException(new Exception("Allshort loop timeout"));
+                    loopcounter++;
+                    if (loopcounter > 5000) ExceptionLogger.LogException(new Exception("Allshort loop timeout"));
                     done = true;
                     foreach (HalfEdge chkhe in bez.halfedges) {
                         if (chkhe.Attributes.bezierAligned) {
@@ -420,7 +420,7 @@ namespace CurvedNonogramsGenerator
             inflections.AddRange(remaining);
 
             // if there is very close bezier already to this intersection point, then the new intersection should be at the existing bezier.
-            bool shouldcreateintexcepion = false;
+            bool shouldcreateintexception = false;
             HalfEdge closestpoint_halfedge = null;
             foreach (HalfEdge he in b2.halfedges) {
                 if (closestpoint_halfedge == null) {
@@ -442,9 +442,9 @@ namespace CurvedNonogramsGenerator
                     Console.WriteLine("Polybezier self-intersection disallowed");
                     return false;
                 }
-                Vertex returnabliqueVertex = closestpoint_halfedge.Origin;
-                if ((!BezierIntersections.Contains(returnabliqueVertex)) && !excl.Contains(returnabliqueVertex)) {
-                    BezierIntersections.Add(returnabliqueVertex);
+                Vertex closestvertex = closestpoint_halfedge.Origin;
+                if ((!BezierIntersections.Contains(closestvertex)) && !excl.Contains(closestvertex)) {
+                    BezierIntersections.Add(closestvertex);
                 }
 
                 double em = GeomOperations.PointDistance(ip, b2.getControlPoint(0));
@@ -459,7 +459,7 @@ namespace CurvedNonogramsGenerator
                     return true;
                 }
 
-                shouldcreateintexcepion = true;
+                shouldcreateintexception = true;
                 bool add = false;
                 foreach (Tuple<Bezier, Vertex> ip2 in existingpointintersections) {
                     if (ip2.Item2 == avtarget.Origin) add = true;
@@ -467,7 +467,7 @@ namespace CurvedNonogramsGenerator
                 if (!add) existingpointintersections.Add(new Tuple<Bezier, Vertex>(b2, avtarget.Origin));
             }
 
-            if (!shouldcreateintexcepion) {
+            if (!shouldcreateintexception) {
                 if (!_endPointDistanceCheck(bezt, bez2t, bez, b2, ip)) return false;
 
                 Vertex ipvert = new Vertex(ip, Program.nextId++);
@@ -863,11 +863,11 @@ namespace CurvedNonogramsGenerator
                 }
                 foreach ((double, double) about in smalls) {
                     Point p = b[about.Item1];
-                    bool nah = false;
+                    bool nearknown = false;
                     foreach ((string, Point) s in knowneces) {
-                        if (GeomOperations.PointDistance(p, s.Item2) < 15) { nah = true; break; }
+                        if (GeomOperations.PointDistance(p, s.Item2) < 15) { nearknown = true; break; }
                     }
-                    if (!nah) {
+                    if (!nearknown) {
                         var nearby = (new Point(0, 0, true), 0.0, "", 0.0);
                         foreach ((Point, double, string, double) ece in eces) {
                             if (GeomOperations.PointDistance(p, ece.Item1) < 15) nearby = ece;
@@ -910,7 +910,7 @@ namespace CurvedNonogramsGenerator
                 } catch (Exception e) {
                     Console.WriteLine(e.Message); continue;
                 }
-                List<((string, Point), (string, Point))> stoUpdate = new List<((string, Point), (string, Point))>();
+                List<((string, Point), (string, Point))> knownToUpdate = new List<((string, Point), (string, Point))>();
                 foreach ((string, Point) p in knowneces) {
                     if (p.Item1 == b.Name) {
                         Point p1 = newBeziers[0][newBeziers[0].ClosestT(p.Item2)];
@@ -921,10 +921,10 @@ namespace CurvedNonogramsGenerator
                         } else {
                             new_ece = (newBeziers[1].Name, p.Item2);
                         }
-                        stoUpdate.Add((p, new_ece));
+                        knownToUpdate.Add((p, new_ece));
                     }
                 }
-                foreach (((string, Point), (string, Point)) p in stoUpdate) {
+                foreach (((string, Point), (string, Point)) p in knownToUpdate) {
                     knowneces.Remove(p.Item1);
                     knowneces.Add(p.Item2);
                 }
@@ -1086,7 +1086,7 @@ namespace CurvedNonogramsGenerator
             HalfEdge he2 = he2new.Prev;
 
             HalfEdge he1or, he2or;
-            List<HalfEdge> toWrap = _checkdupicateEdges(b1, b2, v, he1, he1, he2, he2new, out he1or, out he2or);
+            List<HalfEdge> toWrap = _checkduplicateEdges(b1, b2, v, he1, he1, he2, he2new, out he1or, out he2or);
             foreach (HalfEdge he in toWrap) yield return he;
             he1 = he1or;
             he2 = he2or;
@@ -1121,7 +1121,7 @@ namespace CurvedNonogramsGenerator
 
             // resolve all possible cases where we accidentally intersect an edge
             HalfEdge he1or, he2or;
-            List<HalfEdge> toWrap = _checkdupicateEdges(b1, b2, v, he1, he1, he2, he2, out he1or, out he2or);
+            List<HalfEdge> toWrap = _checkduplicateEdges(b1, b2, v, he1, he1, he2, he2, out he1or, out he2or);
             foreach (HalfEdge he in toWrap) yield return he;
             he1 = he1or;
             he2 = he2or;
@@ -1189,7 +1189,7 @@ namespace CurvedNonogramsGenerator
         /// <summary>
         /// we need this check twice, which is why its here
         /// </summary>
-        private List<HalfEdge> _checkdupicateEdges(Bezier b1, Bezier b2, Vertex v,
+        private List<HalfEdge> _checkduplicateEdges(Bezier b1, Bezier b2, Vertex v,
             HalfEdge he1or, HalfEdge he1tar, HalfEdge he2or, HalfEdge he2tar,
             out HalfEdge he1orout, out HalfEdge he2orout) {
             List<HalfEdge> toWrap = new List<HalfEdge>();
@@ -1267,23 +1267,23 @@ namespace CurvedNonogramsGenerator
             }
             Vertex middle = new Vertex(split, Program.nextId++);
             dcel.vertices.Add(middle.Pos, middle);
-            HalfEdge returnabcleedge = SplitHalfEdge(b1, he1, middle);
+            HalfEdge splitedge = SplitHalfEdge(b1, he1, middle);
             if (he1.Attributes.Boundary != null) {
                 int index = he1.Attributes.Boundary.IndexOf(he1);
-                he1.Attributes.Boundary.Insert(index + 1, returnabcleedge);
-                returnabcleedge.Attributes.Boundary = he1.Attributes.Boundary;
-                returnabcleedge.Attributes.boundaryType = he1.Attributes.boundaryType;
-                returnabcleedge.IncedentFace = he1.IncedentFace;
+                he1.Attributes.Boundary.Insert(index + 1, splitedge);
+                splitedge.Attributes.Boundary = he1.Attributes.Boundary;
+                splitedge.Attributes.boundaryType = he1.Attributes.boundaryType;
+                splitedge.IncedentFace = he1.IncedentFace;
             }
             HalfEdge he1tw = he1.Twin;
             if (he1tw.Attributes.Boundary != null) {
                 int index = he1tw.Attributes.Boundary.IndexOf(he1tw);
-                he1tw.Attributes.Boundary.Insert(index, returnabcleedge.Twin);
-                returnabcleedge.Twin.Attributes.Boundary = he1tw.Attributes.Boundary;
-                returnabcleedge.Twin.Attributes.boundaryType = he1tw.Attributes.boundaryType;
-                returnabcleedge.Twin.IncedentFace = he1tw.IncedentFace;
+                he1tw.Attributes.Boundary.Insert(index, splitedge.Twin);
+                splitedge.Twin.Attributes.Boundary = he1tw.Attributes.Boundary;
+                splitedge.Twin.Attributes.boundaryType = he1tw.Attributes.boundaryType;
+                splitedge.Twin.IncedentFace = he1tw.IncedentFace;
             }
-            return returnabcleedge;
+            return splitedge;
         }
 
         /// <summary>
@@ -1552,11 +1552,11 @@ namespace CurvedNonogramsGenerator
                     List<Bezier> split = Bezier.Split(smooth, tupdated);
                     Bezier b2 = split[1 - scbforward];
                     Point interceptpoint = split[0].getControlPoint(3);
-                    List<Point> casteljimpo = new List<Point>();
-                    casteljimpo.Add(interceptpoint);
-                    casteljimpo.Add(pointToSmooth);
-                    if (atend) casteljimpo.Reverse();
-                    Bezier b3 = new Bezier(casteljimpo, pb, Program.nextId++, new Point(0, 0, true), new Point(0, 0, true), null, true);
+                    List<Point> linepoints = new List<Point>();
+                    linepoints.Add(interceptpoint);
+                    linepoints.Add(pointToSmooth);
+                    if (atend) linepoints.Reverse();
+                    Bezier b3 = new Bezier(linepoints, pb, Program.nextId++, new Point(0, 0, true), new Point(0, 0, true), null, true);
                     b2.id = Program.nextId++;
                     int index = pb.getCurveIndex(smooth);
                     if (atend) {
@@ -1606,11 +1606,11 @@ namespace CurvedNonogramsGenerator
                 } else { //now handle the simple changed sca path.
                     Point r = smooth[tupdated];
                     //need to make a curve out of interceptpoint and pointtosmooth
-                    List<Point> casteljimpo = new List<Point>();
-                    casteljimpo.Add(pointToSmooth);
-                    casteljimpo.Add(r);
-                    if (!atend) casteljimpo.Reverse();
-                    Bezier b2 = new Bezier(casteljimpo, smooth.PolyBezier, Program.nextId++, new Point(0, 0, true), new Point(0, 0, true), null, true);
+                    List<Point> linepoints = new List<Point>();
+                    linepoints.Add(pointToSmooth);
+                    linepoints.Add(r);
+                    if (!atend) linepoints.Reverse();
+                    Bezier b2 = new Bezier(linepoints, smooth.PolyBezier, Program.nextId++, new Point(0, 0, true), new Point(0, 0, true), null, true);
                     b2.PolyBezier.InsertCurve(b2.PolyBezier.getCurveIndex(smooth), b2);
                     foreach (Bezier b0 in changed) {
                         barr.RemoveBezier(b0);
@@ -2024,15 +2024,15 @@ namespace CurvedNonogramsGenerator
             List<PolyBezier> pbs = polybeziers;
             foreach (PolyBezier pb in pbs) {
 
-                HalfEdge ere = pb.getCurve(0).FindHalfEdge(0);
+                HalfEdge current = pb.getCurve(0).FindHalfEdge(0);
                 List<Face> left = new List<Face>();
                 List<Face> right = new List<Face>();
 
-                left.Add(ere.IncedentFace); right.Add(ere.Twin.IncedentFace);
+                left.Add(current.IncedentFace); right.Add(current.Twin.IncedentFace);
                 List<HalfEdge> heHist = new List<HalfEdge>();
                 bool reachedEnd = false;
                 while (true) {
-                    heHist.Add(ere);
+                    heHist.Add(current);
                     if (right.Count > dcel.FaceList.Count() || left.Count > dcel.FaceList.Count()) {
                         Markers timeout_markers = new Markers();
                         foreach (Face f in left) timeout_markers.markedfaces.Add((f,"yellow"));
@@ -2040,23 +2040,23 @@ namespace CurvedNonogramsGenerator
                         SVGhandler.Output(Program.OUTPUTDIR + "timeout.svg", this, timeout_markers, true);
                         throw new Exception("Line tracing timeout");
                     }
-                    if (left.Last() != ere.IncedentFace) left.Add(ere.IncedentFace);
-                    if (ere.IncedentFace.Name == "f36515") Console.WriteLine("break");
-                    if (right.Last() != ere.Twin.IncedentFace) right.Add(ere.Twin.IncedentFace);
-                    if (ere.Next.Attributes.CorrespondingBezier == ere.Attributes.CorrespondingBezier) {
-                        ere = ere.Next;
-                    } else if (ere.Next.Attributes.CorrespondingBezier == null) {
+                    if (left.Last() != current.IncedentFace) left.Add(current.IncedentFace);
+                    if (current.IncedentFace.Name == "f36515") Console.WriteLine("break");
+                    if (right.Last() != current.Twin.IncedentFace) right.Add(current.Twin.IncedentFace);
+                    if (current.Next.Attributes.CorrespondingBezier == current.Attributes.CorrespondingBezier) {
+                        current = current.Next;
+                    } else if (current.Next.Attributes.CorrespondingBezier == null) {
                         // we're at the end of the path! break then
                         reachedEnd = true;
                         break;
                     } else {
-                        HalfEdge firstOfNew = ere.Next.Attributes.CorrespondingBezier.FindHalfEdge(0);
-                        if (ere.Target.AllIncedentEdges.Count != 4 && ere.Next == firstOfNew && ere.Next.Attributes.CorrespondingBezier.PolyBezier == pb &&
-                            !heHist.Contains(ere.Next)) {
-                            ere = ere.Next;
+                        HalfEdge firstOfNew = current.Next.Attributes.CorrespondingBezier.FindHalfEdge(0);
+                        if (current.Target.AllIncedentEdges.Count != 4 && current.Next == firstOfNew && current.Next.Attributes.CorrespondingBezier.PolyBezier == pb &&
+                            !heHist.Contains(current.Next)) {
+                            current = current.Next;
                         } else {
-                            ere = ere.Next.Twin.Next;
-                            if (ere.Attributes.CorrespondingBezier.PolyBezier != pb) { // will be taking a turn to another polybezier
+                            current = current.Next.Twin.Next;
+                            if (current.Attributes.CorrespondingBezier.PolyBezier != pb) { // will be taking a turn to another polybezier
                                 break;
                             }
                         }

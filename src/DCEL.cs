@@ -1098,11 +1098,11 @@ namespace CurvedNonogramsGenerator
 
         static void OutputExceptionLog(string path)
         {
-            System.Xml.Serialization.XmlSerializer XSer = new System.Xml.Serialization.XmlSerializer(typeof(XML_ExceptionList));
+            System.Xml.Serialization.XmlSerializer serializer = new System.Xml.Serialization.XmlSerializer(typeof(XML_ExceptionList));
             FileStream fs = new FileStream(path, FileMode.Create);
-            XML_ExceptionList ARRL = new XML_ExceptionList();
-            ARRL.exceptions = elist.ToArray();
-            XSer.Serialize(fs, ARRL);
+            XML_ExceptionList exceptionlist = new XML_ExceptionList();
+            exceptionlist.exceptions = elist.ToArray();
+            serializer.Serialize(fs, exceptionlist);
             fs.Flush();
             fs.Close();
         }

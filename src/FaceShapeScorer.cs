@@ -50,7 +50,7 @@ namespace CurvedNonogramsGenerator
                 if (f.OuterComponent != null)
                 {
                     HalfEdge outerHe = f.OuterComponent;
-                    double bestRelativeDistForFace = 0;
+                    double cycledistance = 0;
                     int counter = 0;
                     // assuming unlappingContour, this is at most the number of vertices of the graph
                     int maxnumvertices = outerHe.Attributes.Boundary.Count();
@@ -71,10 +71,10 @@ namespace CurvedNonogramsGenerator
                         {
                             incbeziers.Add(lastedge.Attributes.CorrespondingBezier);
                         }
-                        bestRelativeDistForFace += lastedge.Length;
+                        cycledistance += lastedge.Length;
                         if (!distanceAlongCycle.ContainsKey(lastedge.Next))
                         {
-                            distanceAlongCycle.Add(lastedge.Next, bestRelativeDistForFace);
+                            distanceAlongCycle.Add(lastedge.Next, cycledistance);
                         }
                         lastedge = lastedge.Next;
                     }

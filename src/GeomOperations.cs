@@ -230,12 +230,12 @@ namespace CurvedNonogramsGenerator
             {
                 norm = -1 * norm;
             }
-            double xsplit_x = norm * (rx * ydiff / ry);
-            double xsplit_y = norm * -1 * (ry * xdiff / rx);
+            double centerx = norm * (rx * ydiff / ry);
+            double centery = norm * -1 * (ry * xdiff / rx);
 
 
-            Point endpoint1 = new Point((xdiff - xsplit_x)/rx, (ydiff - xsplit_y) / ry, false);
-            Point endpoint2 = new Point((-1 * xdiff - xsplit_x)/rx, (-1 * ydiff- xsplit_y) / ry, false);
+            Point endpoint1 = new Point((xdiff - centerx)/rx, (ydiff - centery) / ry, false);
+            Point endpoint2 = new Point((-1 * xdiff - centerx)/rx, (-1 * ydiff- centery) / ry, false);
 
             double numdomain = GeomOperations.DotProduct(endpoint1, endpoint2) / (GeomOperations.VectorLength(endpoint1) * GeomOperations.VectorLength(endpoint2));
             numdomain = Math.Acos(numdomain) * 180 / Math.PI;
@@ -249,7 +249,7 @@ namespace CurvedNonogramsGenerator
 
 
             Point starting = new Point(1, 0, false);
-            Point endpoint = new Point((xdiff - xsplit_x) / rx, (ydiff - xsplit_y) / ry, false);
+            Point endpoint = new Point((xdiff - centerx) / rx, (ydiff - centery) / ry, false);
 
             double numstartrad = GeomOperations.DotProduct(starting, endpoint) / (GeomOperations.VectorLength(starting) * GeomOperations.VectorLength(endpoint));
             numstartrad = Math.Acos(numstartrad) * 180 / Math.PI;

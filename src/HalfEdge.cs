@@ -179,24 +179,24 @@ namespace CurvedNonogramsGenerator
         public static Xml_Rect MakeBoundingBox(HalfEdge he1)
         {
             double xp1 = he1.Origin.Pos.x;
-            double walaa, walab, walac, walad;
+            double minx, maxx, miny, maxy;
 
             double xp2 = he1.Target.Pos.x;
             double yp1 = he1.Origin.Pos.y;
             double yp2 = he1.Target.Pos.y;
-            walaa = Math.Min(xp1, xp2);
-            walab = Math.Max(xp1, xp2);
-            walac = Math.Min(yp1, yp2);
-            walad = Math.Max(yp1, yp2);
-            Xml_Rect walaae = new Xml_Rect
+            minx = Math.Min(xp1, xp2);
+            maxx = Math.Max(xp1, xp2);
+            miny = Math.Min(yp1, yp2);
+            maxy = Math.Max(yp1, yp2);
+            Xml_Rect rect = new Xml_Rect
             {
-                x= walaa,
-                y= walac,
-                width= walab - walaa,
-                height= walad - walac,
+                x= minx,
+                y= miny,
+                width= maxx - minx,
+                height= maxy - miny,
                 id="hebb"
             };
-            return walaae;
+            return rect;
         }
     }
 }

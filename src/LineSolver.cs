@@ -96,8 +96,8 @@ namespace CurvedNonogramsGenerator
             if (i < d.A(j) || i > d.B(j)) {
                 fixArr[i, j] = Mbool.False;
                 return Mbool.False; }
-            int sess = d.GetSegment(j).b;
-            int t1 = Math.Max(Math.Max(i - sess, d.A(j - 1)), L((GAMMA)d.GetSegment(j).sigma, i, s));
+            int maxlength = d.GetSegment(j).b;
+            int t1 = Math.Max(Math.Max(i - maxlength, d.A(j - 1)), L((GAMMA)d.GetSegment(j).sigma, i, s));
             int t2 = Math.Min(i - d.GetSegment(j).a, d.B(j - 1));
             bool check = false;
             for (int h = t1; h <= t2; h++)

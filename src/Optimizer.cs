@@ -9,9 +9,9 @@ namespace CurvedNonogramsGenerator
     {
         private static BezierArrangement ChangeCurve(BezierArrangement arrangement, string movbezname)
         {
-            BezierArrangement groep1 = BezierArrangement.CopyArrangement(arrangement);
-            IntegrityChecker.CheckEverything(groep1, true);
-            Bezier movbez = groep1.findBezier(movbezname);
+            BezierArrangement changedarrange = BezierArrangement.CopyArrangement(arrangement);
+            IntegrityChecker.CheckEverything(changedarrange, true);
+            Bezier movbez = changedarrange.findBezier(movbezname);
             PolyBezier pol = movbez.PolyBezier;
             bool first = false;
             if (pol.getCurve(0) == movbez)
@@ -27,22 +27,22 @@ namespace CurvedNonogramsGenerator
                 ExceptionLogger.LogException(new Exception("Cannot move this curve"));
             }
             //remove the chosen curve
-            groep1.RemoveBezier(movbez, 0);
-            groep1.optimcurves.Remove(movbez);
+            changedarrange.RemoveBezier(movbez, 0);
+            changedarrange.optimcurves.Remove(movbez);
 
-            bool valid = IntegrityChecker.CheckEverything(groep1, false);
+            bool valid = IntegrityChecker.CheckEverything(changedarrange, false);
 
             if (!valid)
             {
-                groep1 = BezierArrangement.CopyArrangement(arrangement);
-                movbez = groep1.findBezier(movbezname);
+                changedarrange = BezierArrangement.CopyArrangement(arrangement);
+                movbez = changedarrange.findBezier(movbezname);
                 pol = movbez.PolyBezier;
 
                 movbez.halfedges.Reverse();
 
-                groep1.RemoveBezier(movbez, 0);
-                groep1.optimcurves.Remove(movbez);
-                valid = IntegrityChecker.CheckEverything(groep1, true);
+                changedarrange.RemoveBezier(movbez, 0);
+                changedarrange.optimcurves.Remove(movbez);
+                valid = IntegrityChecker.CheckEverything(changedarrange, true);
 
                 if (!valid)
                 {
@@ -51,21 +51,21 @@ namespace CurvedNonogramsGenerator
             }
 
 
-            groep1 = RandomizeCurve(groep1, movbez, first, Program.RANDATTEMPTS, null, true);
-            if (groep1 == null)
+            changedarrange = RandomizeCurve(changedarrange, movbez, first, Program.RANDATTEMPTS, null, true);
+            if (changedarrange == null)
             {
                 return arrangement;
             }
             movbez = arrangement.findBezier(movbez.Name); //but stash the original one in the new arrangement;
-            groep1.optimcurves.Add(movbez);
+            changedarrange.optimcurves.Add(movbez);
 
-            if (!IntegrityChecker.CheckEverything(groep1, false))
+            if (!IntegrityChecker.CheckEverything(changedarrange, false))
             {
                 return arrangement;
             }
 
 
-            return groep1;
+            return changedarrange;
         }
 
 
@@ -272,7 +272,7 @@ namespace CurvedNonogramsGenerator
 
             int iterationno = 0;
             int bestiterationno = 0;
-            int noimprovmeentcounter = 0;
+            int noimprovementcounter = 0;
 
             bool terminate = false;
 
@@ -361,7 +361,7 @@ namespace CurvedNonogramsGenerator
 
                         if (odds != 1 || neighborscore.sum < currentscore.sum)
                         {
-                            noimprovmeentcounter = 0;
+                            noimprovementcounter = 0;
                         }
 
                         currentscore = neighborscore;
@@ -412,9 +412,9 @@ namespace CurvedNonogramsGenerator
 
                 if (Program.FORCECONVERGENCE)
                 {
-                    noimprovmeentcounter++;
-                    Console.WriteLine("Convergencetimer: " + noimprovmeentcounter);
-                    if (noimprovmeentcounter > 100)
+                    noimprovementcounter++;
+                    Console.WriteLine("Convergencetimer: " + noimprovementcounter);
+                    if (noimprovementcounter > 100)
                     {
                         terminate = true;
                     }

@@ -282,7 +282,7 @@ namespace CurvedNonogramsGenerator
                     }
                 double stepSixTime = timer.GetMillisecondsSinceStart();
                 timer.Log(stepSixTime, "time for solving the nonogram", new ScoreBundle(new List<(string, double)>()), -1);
-                Markers dd = new Markers();
+                Markers solvedmarkers = new Markers();
                 foreach (Face f in arrange.dcel.FaceList)
                 {
                     if (f.OuterComponent!=null)
@@ -290,19 +290,19 @@ namespace CurvedNonogramsGenerator
                         switch (f.ColorInfo)
                         {
                             case HalfEdgeAttributes.ColorInfo.Black:
-                                dd.markedfaces.Add((f, "gray"));
+                                solvedmarkers.markedfaces.Add((f, "gray"));
                                 break;
                             case HalfEdgeAttributes.ColorInfo.White:
-                                dd.markedfaces.Add((f, "white"));
+                                solvedmarkers.markedfaces.Add((f, "white"));
                                 break;
                             case HalfEdgeAttributes.ColorInfo.Unknown:
-                                dd.markedfaces.Add((f, "yellow"));
+                                solvedmarkers.markedfaces.Add((f, "yellow"));
                                 break;
                         }
                     }
                 }
                 
-                SVGhandler.Output(OUTPUTDIR + "solved" + OUTFILE, arrange, dd, true, null, -1, 7.0);
+                SVGhandler.Output(OUTPUTDIR + "solved" + OUTFILE, arrange, solvedmarkers, true, null, -1, 7.0);
             }
             timer.WriteLog(OUTPUTDIR + "times" + SAVEFILE);
             comboScorer.Score(arrange);
@@ -343,7 +343,7 @@ namespace CurvedNonogramsGenerator
         public static void ParseCommandLineArguments(string[] args)
         {
             bool indirset = false;
-            bool filesows = false;
+            bool fileset = false;
             for (int i = 0; i < args.Count(); i++)
             {
                 string[] splitarg = args[i].Split('=');
@@ -405,7 +405,7 @@ namespace CurvedNonogramsGenerator
                         
                     case "file":
                         INFILE = arg;
-                        filesows = true;
+                        fileset = true;
                         break;
                     
                     case "outfile":
@@ -506,7 +506,7 @@ namespace CurvedNonogramsGenerator
                         MAKEECES = true;
                         break;
                     case "-am":
-                        if (!filesows) { Console.WriteLine("invalid ordering of arguments"); ExceptionLogger.LogException(new Exception("Invalid ordering of arguments")); }
+                        if (!fileset) { Console.WriteLine("invalid ordering of arguments"); ExceptionLogger.LogException(new Exception("Invalid ordering of arguments")); }
                         string extension = System.IO.Path.GetExtension(INFILE).TrimStart('.').Trim();
                         if (extension=="svg")
                         {
@@ -525,7 +525,7 @@ namespace CurvedNonogramsGenerator
                         
                         break;
                     case "-af":
-                        if (!filesows) { Console.WriteLine("invalid ordering of arguments"); ExceptionLogger.LogException(new Exception("Invalid ordering of arguments")); }
+                        if (!fileset) { Console.WriteLine("invalid ordering of arguments"); ExceptionLogger.LogException(new Exception("Invalid ordering of arguments")); }
                         string[] slashsplit = INFILE.Split(new char[] { '/', '\\' });
                         INFILE = slashsplit[slashsplit.Count() - 1].Trim();
                         INPUTDIR = "";
@@ -580,7 +580,7 @@ namespace CurvedNonogramsGenerator
                 ExceptionLogger.LogException(new Exception("missing argument"));
                 
             }
-            if(!filesows)
+            if(!fileset)
             {
                 Console.WriteLine("Missing argument: file");
                 Console.WriteLine("Use -help for more information");

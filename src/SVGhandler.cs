@@ -62,25 +62,25 @@ namespace CurvedNonogramsGenerator
             Transform ctransform = coords.Item2;
             Xml_Rect red = coords.Item1;
 
-            Point bmax = new Point(red.x, red.y, false);
-            Point bmin = new Point(red.x + red.width, red.y + red.height, false);
-            Point assertmax = ctransform.ApplyTransforms(bmax);
-            Point assertmin = ctransform.ApplyTransforms(bmin);
-            double assert_max_x = Math.Max(assertmax.x, assertmin.x);
-            double assert_min_x = Math.Min(assertmax.x, assertmin.x);
-            double assert_max_y = Math.Max(assertmax.y, assertmin.y);
-            double assert_min_y = Math.Min(assertmax.y, assertmin.y);
-            assertmax = new Point(assert_min_x, assert_min_y, false);
-            assertmin = new Point(assert_max_x, assert_max_y, false);
-            double xfactor = assertmin.x - assertmax.x;
-            double yfactor = assertmin.y - assertmax.y;
+            Point topleft = new Point(red.x, red.y, false);
+            Point bottomright = new Point(red.x + red.width, red.y + red.height, false);
+            Point mincorner = ctransform.ApplyTransforms(topleft);
+            Point maxcorner = ctransform.ApplyTransforms(bottomright);
+            double max_x = Math.Max(mincorner.x, maxcorner.x);
+            double min_x = Math.Min(mincorner.x, maxcorner.x);
+            double max_y = Math.Max(mincorner.y, maxcorner.y);
+            double min_y = Math.Min(mincorner.y, maxcorner.y);
+            mincorner = new Point(min_x, min_y, false);
+            maxcorner = new Point(max_x, max_y, false);
+            double xfactor = maxcorner.x - mincorner.x;
+            double yfactor = maxcorner.y - mincorner.y;
             double absolutefactor = Math.Max(xfactor, yfactor);
 
             double scalefactor = 1000 / absolutefactor;
             //thought this might get rid of small differences/errors, but as good as it gets
             Transform roundingtransform = new Transform(scalefactor, 0, 0, scalefactor, 0, 0);
 
-            Transform normalizetransform = new Transform(1, 0, 0, 1, -1 * assertmax.x, -1 * assertmax.y);
+            Transform normalizetransform = new Transform(1, 0, 0, 1, -1 * mincorner.x, -1 * mincorner.y);
             normalizetransform.subtransform = usedtransform;
             roundingtransform.subtransform = normalizetransform;
             usedtransform = roundingtransform;
@@ -191,7 +191,7 @@ namespace CurvedNonogramsGenerator
                         }
                     }
 
-                    __handlePath(p, transform.Copy(), curveflusher, beziers);
+                    _handlePath(p, transform.Copy(), curveflusher, beziers);
                 }
             }
 
@@ -409,9 +409,9 @@ namespace CurvedNonogramsGenerator
                 }
             }
 
-            for (int fuck = 0; fuck < curves.Count(); fuck++)
+            for (int curveindex = 0; curveindex < curves.Count(); curveindex++)
             {
-                Bezier item = curves[fuck];
+                Bezier item = curves[curveindex];
                 Xml_Path path = new Xml_Path();
                 path.id = "pathbez" + item.id;
                 path.style = beziercsscolor;
@@ -524,9 +524,9 @@ namespace CurvedNonogramsGenerator
             List<string> cmds = new List<string>();
             foreach (string str in p.d)
             {
-                string trimesque = str.Replace(',', ' ');
-                var regex = Regex.Matches(trimesque, @"([A-DF-Za-df-z])|([-+]?([0-9]+(\.[0-9]*)?|\.[0-9]+)([eE][-+]?[0-9]+)?)");
-                foreach (var item in regex)
+                string spaced = str.Replace(',', ' ');
+                var matches = Regex.Matches(spaced, @"([A-DF-Za-df-z])|([-+]?([0-9]+(\.[0-9]*)?|\.[0-9]+)([eE][-+]?[0-9]+)?)");
+                foreach (var item in matches)
                 {
                     cmds.Add(item.ToString());
                 }
@@ -534,7 +534,7 @@ namespace CurvedNonogramsGenerator
             return cmds;
         }
 
-        private static void __handlePath(Xml_Path p, Transform transform, ICurveFlusher curveflusher, List<Bezier> beziers)
+        private static void _handlePath(Xml_Path p, Transform transform, ICurveFlusher curveflusher, List<Bezier> beziers)
         {
             if (p.transform != null)
             {
@@ -804,10 +804,10 @@ namespace CurvedNonogramsGenerator
             {
                 foreach (Xml_G inner in g.gs)
                 {
-                    var thatonething = findBoundingRect(inner, transform.Copy());
-                    if(!thatonething.Equals((null, null)))
+                    var found = findBoundingRect(inner, transform.Copy());
+                    if(!found.Equals((null, null)))
                     {
-                        return thatonething;
+                        return found;
                     }
                     
                 }
@@ -820,7 +820,7 @@ namespace CurvedNonogramsGenerator
         private static Xml_Rect _XmlRectFromPath(Xml_Path p)
         {
             NaiveCurveFlusher curveFlusher = new NaiveCurveFlusher();
-            __handlePath(p, Transform.Identity, curveFlusher, new List<Bezier>());
+            _handlePath(p, Transform.Identity, curveFlusher, new List<Bezier>());
             List<Point> pointlist = new List<Point>();
             foreach(Bezier b in curveFlusher.bezlist)
             {

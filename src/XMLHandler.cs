@@ -17,9 +17,9 @@ namespace CurvedNonogramsGenerator
         {
             XmlSerializer ser = new XmlSerializer(typeof(XML_BezierArrangement));
 
-            XML_BezierArrangement bez = new XML_BezierArrangement();
-            bez.width = SVGhandler.WIDTH;
-            bez.height = SVGhandler.HEIGHT;
+            XML_BezierArrangement xmlarrangement = new XML_BezierArrangement();
+            xmlarrangement.width = SVGhandler.WIDTH;
+            xmlarrangement.height = SVGhandler.HEIGHT;
 
             var xml_halfs = new List<XML_HalfEdge>();
             var xml_bounds = new Dictionary<string, XML_Boundary>();
@@ -164,40 +164,40 @@ namespace CurvedNonogramsGenerator
                 xml_brokenscs.Add(brksc);
             }
 
-            bez.boundaries = xml_bounds.Values.ToArray();
+            xmlarrangement.boundaries = xml_bounds.Values.ToArray();
 
-            bez.boundingrect = arrangement.dcel.boundingrect;
+            xmlarrangement.boundingrect = arrangement.dcel.boundingrect;
             var brelements = new List<string>();
             foreach(var e in arrangement.dcel.boundingrect.halfedges)
             {
                 brelements.Add(e.Name);
             }
-            bez.boundingrect.halfs = brelements.ToArray();
-            bez.faces = xml_faces.ToArray();
-            bez.halfedges = xml_halfs.ToArray();
-            bez.vertices = xml_verts.ToArray();
-            bez.curves = xml_curves.ToArray();
-            bez.brokenscs = xml_brokenscs.ToArray();
-            bez.colorpoints = xml_colorpts.ToArray();
+            xmlarrangement.boundingrect.halfs = brelements.ToArray();
+            xmlarrangement.faces = xml_faces.ToArray();
+            xmlarrangement.halfedges = xml_halfs.ToArray();
+            xmlarrangement.vertices = xml_verts.ToArray();
+            xmlarrangement.curves = xml_curves.ToArray();
+            xmlarrangement.brokenscs = xml_brokenscs.ToArray();
+            xmlarrangement.colorpoints = xml_colorpts.ToArray();
             var copt = new List<string>();
             foreach(var o in arrangement.optimcurves)
             {
                 copt.Add(o.Name);
             }
-            bez.optimcurves = copt.ToArray();
-            bez.supercurves = xml_supers.ToArray();
+            xmlarrangement.optimcurves = copt.ToArray();
+            xmlarrangement.supercurves = xml_supers.ToArray();
             var bezints = new List<string>();
             foreach (var v in arrangement.BezierIntersections)
             {
                 bezints.Add(v.Name);
             }
-            bez.bezierintersections = bezints.ToArray();
-            bez.ECEpoints = xml_ECEpts.ToArray();
-            bez.unresolvedECEs = xml_uresECE.ToArray();
+            xmlarrangement.bezierintersections = bezints.ToArray();
+            xmlarrangement.ECEpoints = xml_ECEpts.ToArray();
+            xmlarrangement.unresolvedECEs = xml_uresECE.ToArray();
 
             using (FileStream fs = new FileStream(path, FileMode.Create))
             {
-                ser.Serialize(fs, bez);
+                ser.Serialize(fs, xmlarrangement);
             }
         }
 
@@ -217,14 +217,14 @@ namespace CurvedNonogramsGenerator
                 return null;
             }
             var settings = new XmlReaderSettings { DtdProcessing = DtdProcessing.Prohibit, XmlResolver = null };
-            XML_BezierArrangement bez;
+            XML_BezierArrangement xmlarrangement;
             using (fs)
             {
-                bez = (XML_BezierArrangement)ser.Deserialize(XmlReader.Create(fs, settings));
+                xmlarrangement = (XML_BezierArrangement)ser.Deserialize(XmlReader.Create(fs, settings));
             }
 
-            SVGhandler.WIDTH = bez.width;
-            SVGhandler.HEIGHT = bez.height;
+            SVGhandler.WIDTH = xmlarrangement.width;
+            SVGhandler.HEIGHT = xmlarrangement.height;
 
             var vertices = new Dictionary<string, Vertex>();
             var halfs = new Dictionary<string, HalfEdge>();
@@ -233,30 +233,30 @@ namespace CurvedNonogramsGenerator
             var supercurves = new Dictionary<string, PolyBezier>();
             var bounds = new Dictionary<string, List<HalfEdge>>();
 
-            foreach(var xmlvert in bez.vertices) //initialise vertices
+            foreach(var xmlvert in xmlarrangement.vertices) //initialise vertices
             {
                 var pt = new Point(xmlvert.pos.x, xmlvert.pos.y, false);
                 if (xmlvert.index > largestId)
                     largestId = xmlvert.index;
                 vertices.Add(xmlvert.name, new Vertex(pt, xmlvert.index));
             }
-            foreach (var xmlhalf in bez.halfedges) //initialise halfs
+            foreach (var xmlhalf in xmlarrangement.halfedges) //initialise halfs
             {
                 halfs.Add(xmlhalf.name, new HalfEdge());
             }
-            foreach (var xmlface in bez.faces) //initialise faces
+            foreach (var xmlface in xmlarrangement.faces) //initialise faces
             {
                 if (xmlface.index > largestId)
                     largestId = xmlface.index;
                 faces.Add(xmlface.name, new Face(xmlface.index));
             }
-            foreach (var xmlsuper in bez.supercurves) //initialise supercurves
+            foreach (var xmlsuper in xmlarrangement.supercurves) //initialise supercurves
             {
                 if (xmlsuper.id > largestId)
                     largestId = xmlsuper.id;
                 supercurves.Add(xmlsuper.name, new PolyBezier(xmlsuper.id));
             }
-            foreach (var xmlcrv in bez.curves) //initialise curves
+            foreach (var xmlcrv in xmlarrangement.curves) //initialise curves
             {
                 if (xmlcrv.id > largestId)
                     largestId = xmlcrv.id;
@@ -270,7 +270,7 @@ namespace CurvedNonogramsGenerator
                 var p2 = new Point(xmlcrv.G1vec2.x, xmlcrv.G1vec2.y, xmlcrv.G1vec2.nullpoint);
                 curves.Add(xmlcrv.name, new Bezier(pts, supercurves[xmlcrv.supercurve], xmlcrv.id, p1, p2, null, false));
             }
-            foreach (var xmlbound in bez.boundaries)
+            foreach (var xmlbound in xmlarrangement.boundaries)
             {
                 var bound = new List<HalfEdge>();
                 foreach(var e in xmlbound.halfedges)
@@ -279,11 +279,11 @@ namespace CurvedNonogramsGenerator
                 }
                 bounds.Add(xmlbound.name, bound); //save in a name to halfedge-polygon association
             }
-            foreach (var xmlvert in bez.vertices) //inside this to insert references of other objects
+            foreach (var xmlvert in xmlarrangement.vertices) //inside this to insert references of other objects
             {
                 vertices[xmlvert.name].IncedentEdge = (halfs[xmlvert.incedentedge]);
             }
-            foreach (var xmlhalf in bez.halfedges) //inside this to insert references of other objects
+            foreach (var xmlhalf in xmlarrangement.halfedges) //inside this to insert references of other objects
             {
                 var half = halfs[xmlhalf.name];
                 half.Twin = halfs[xmlhalf.twin];
@@ -300,7 +300,7 @@ namespace CurvedNonogramsGenerator
                 half.Attributes.ColorInformation = (HalfEdgeAttributes.ColorInfo)xmlhalf.colorinfo;
                 //boundary is done in the boundary-paragraph further above
             }
-            foreach (var xmlface in bez.faces) //inside this to insert references of other objects
+            foreach (var xmlface in xmlarrangement.faces) //inside this to insert references of other objects
             {
                 var face = faces[xmlface.name];
                 if(xmlface.outerComponent != "null")
@@ -311,7 +311,7 @@ namespace CurvedNonogramsGenerator
                         face.AddInnerComponent(halfs[e]);
                 }
             }
-            foreach (var xmlcrv in bez.curves) //inside this to insert references of other objects
+            foreach (var xmlcrv in xmlarrangement.curves) //inside this to insert references of other objects
             {
                 var crv = curves[xmlcrv.name];
                 foreach(var e in xmlcrv.halfedges)
@@ -320,7 +320,7 @@ namespace CurvedNonogramsGenerator
                 }
                 crv.polyselfisectexcepted = xmlcrv.polyselfisectexcept;
             }
-            foreach (var xmlsupcurve in bez.supercurves) //inside this to insert references of other objects
+            foreach (var xmlsupcurve in xmlarrangement.supercurves) //inside this to insert references of other objects
             {
                 var super = supercurves[xmlsupcurve.name];
                 foreach (var e in xmlsupcurve.curves)
@@ -331,13 +331,13 @@ namespace CurvedNonogramsGenerator
 
             //dcel creation
             var rect = new Xml_Rect();
-            rect.id = bez.boundingrect.id;
-            rect.x = bez.boundingrect.x;
-            rect.y = bez.boundingrect.y;
-            rect.width = bez.boundingrect.width;
-            rect.height = bez.boundingrect.height;
-            rect.style = bez.boundingrect.style;
-            foreach (var e in bez.boundingrect.halfs)
+            rect.id = xmlarrangement.boundingrect.id;
+            rect.x = xmlarrangement.boundingrect.x;
+            rect.y = xmlarrangement.boundingrect.y;
+            rect.width = xmlarrangement.boundingrect.width;
+            rect.height = xmlarrangement.boundingrect.height;
+            rect.style = xmlarrangement.boundingrect.style;
+            foreach (var e in xmlarrangement.boundingrect.halfs)
                 rect.halfedges.Add(halfs[e]);
 
             var dcel = new DCEL(new BezierArrangement());
@@ -353,22 +353,22 @@ namespace CurvedNonogramsGenerator
             var arry = new BezierArrangement();
             dcel.arry = arry;
 
-            if(bez.unresolvedECEs != null)
-                foreach(var xml_tuple in bez.unresolvedECEs)
+            if(xmlarrangement.unresolvedECEs != null)
+                foreach(var xml_tuple in xmlarrangement.unresolvedECEs)
                 {
                     arry.unresolvedECEs.Add((xml_tuple.Item1, new Point(xml_tuple.Item2.x, xml_tuple.Item2.y, false)));
                 }
             arry.dcel = dcel;
             var pts1 = new List<Point>();
-            if(bez.ECEpoints != null)
-                foreach(var pt in bez.ECEpoints)
+            if(xmlarrangement.ECEpoints != null)
+                foreach(var pt in xmlarrangement.ECEpoints)
                 {
                     pts1.Add(new Point(pt.x, pt.y, false));
                 }
             arry.ECEpoints = pts1;
             var pts2 = new List<Point>();
-            if (bez.colorpoints != null)
-                foreach(var pt in bez.colorpoints)
+            if (xmlarrangement.colorpoints != null)
+                foreach(var pt in xmlarrangement.colorpoints)
                 {
                     pts2.Add(new Point(pt.x, pt.y, false));
                 }
@@ -376,18 +376,18 @@ namespace CurvedNonogramsGenerator
             arry.curves = curves.Values.ToList();
             arry.polybeziers = supercurves.Values.ToList();
 
-            if (bez.bezierintersections.Count() > 0 && bez.bezierintersections[0] != "")
-                foreach (var vs in bez.bezierintersections)
+            if (xmlarrangement.bezierintersections.Count() > 0 && xmlarrangement.bezierintersections[0] != "")
+                foreach (var vs in xmlarrangement.bezierintersections)
                 {
                     arry.BezierIntersections.Add(vertices[vs]);
                 }
-            foreach (var c in bez.optimcurves)
+            foreach (var c in xmlarrangement.optimcurves)
             {
                 if(c != "")
                     arry.optimcurves.Add(curves[c]);
             }
-            if(bez.brokenscs != null)
-                foreach(var brk in bez.brokenscs)
+            if(xmlarrangement.brokenscs != null)
+                foreach(var brk in xmlarrangement.brokenscs)
                 {
                     arry.brokenscs.Add(brk);
                 }
