@@ -234,8 +234,7 @@ namespace CurvedNonogramsGenerator
                 }
 
                 foreach (((Bezier, Point), Bezier) pol in endpointintersections) {
-                    ((Bezier, Point), Bezier) new_pol = pol;
-                    newhalfedges.Add(resolveEndpointIntersection(new_pol.Item1.Item1, new_pol.Item2, dcel.vertices[pol.Item1.Item2]));
+                    newhalfedges.Add(resolveEndpointIntersection(pol.Item1.Item1, pol.Item2, dcel.vertices[pol.Item1.Item2]));
                     if (!IntegrityChecker.BoundaryCheck(this)) ExceptionLogger.LogException(new Exception("Invalid boundaries created while adding curve"));
                 }
 
@@ -662,7 +661,7 @@ namespace CurvedNonogramsGenerator
 
             ctrs.Sort();
             histmin = ctrs[0];
-            histstep = (ctrs[ctrs.Count - 1] - histmin) / ((double)numBins);
+            histstep = (ctrs[ctrs.Count - 1] - histmin) / numBins;
             histogram = _fillHistogram(ctrs, numBins);
         }
         public static List<double> _fillHistogram(List<double> ctrs, int numBins) {
@@ -1578,8 +1577,7 @@ namespace CurvedNonogramsGenerator
                     List<(string, Point)> updatedEces = new List<(string, Point)>();
                     foreach ((string, Point) tuple in ecelist) {
                         if (tuple.Item1 == smooth.Name || tuple.Item1 == b.Name) {
-                            Point pSmoothUp = tuple.Item2;
-                            if (!pSmoothUp.Equals(pointToSmooth)) {
+                            if (!tuple.Item2.Equals(pointToSmooth)) {
                                 updatedEces.Add((b2.Name, tuple.Item2));
                             } else {
                                 updatedEces.Add((b3.Name, tuple.Item2));
@@ -1591,8 +1589,7 @@ namespace CurvedNonogramsGenerator
                     ecelist.Clear();
                     ecelist.AddRange(updatedEces);
                     List<((string, string), Point)> updatedPairs = new List<((string, string), Point)>();
-                    foreach (var pair in pairlist) {
-                        ((string, string), Point) updatedPair = pair;
+                    foreach (var updatedPair in pairlist) {
                         if (updatedPair.Item1.Item1 == smooth.Name) {
                             updatedPairs.Add(((b2.Name, updatedPair.Item1.Item2), updatedPair.Item2));
                         } else if (updatedPair.Item1.Item2 == smooth.Name) {
@@ -1633,8 +1630,7 @@ namespace CurvedNonogramsGenerator
                     ecelist.AddRange(updatedEces);
 
                     List<((string, string), Point)> updatedPairs = new List<((string, string), Point)>();
-                    foreach (((string, string), Point) pair in pairlist) {
-                        ((string, string), Point) updatedPair = pair;
+                    foreach (((string, string), Point) updatedPair in pairlist) {
                         if (updatedPair.Item1.Item1 == smooth.Name) {
                             updatedPairs.Add(((b2.Name, updatedPair.Item1.Item2), updatedPair.Item2));
                         } else if (updatedPair.Item1.Item2 == smooth.Name) {

@@ -257,13 +257,9 @@ namespace CurvedNonogramsGenerator
             {
                 numstartrad = -1 * numstartrad;
             }
-            double startrad = numstartrad * (Math.PI / 180);
-            double endrad = startrad + (domain * (Math.PI / 180));
+            double startAngle = numstartrad * (Math.PI / 180);
+            double endAngle = startAngle + (domain * (Math.PI / 180));
 
-
-            // both are already angles of the ellipse's parametrization
-            double startAngle = startrad;
-            double endAngle = endrad;
 
             double derivx = -1 * rx * Math.Cos(thetarad) * Math.Sin(startAngle) - ry * Math.Sin(thetarad) * Math.Cos(startAngle);
             double derivy = -1 * rx * Math.Sin(thetarad) * Math.Sin(startAngle) + ry * Math.Cos(thetarad) * Math.Cos(startAngle);

@@ -34,17 +34,15 @@ namespace CurvedNonogramsGenerator
             {
                 _snapToExistingPoints(bez, false);
                 List<(PolyBezier, (Point,Point))> besidebezs = new List<(PolyBezier, (Point, Point))>();
-                foreach ((PolyBezier, (Point, Point) ) before in polybezierendpoints)
+                foreach ((PolyBezier, (Point, Point) ) current in polybezierendpoints)
                 {
-                    var current = before;
                     if (current.Item2.Item1.Equals(bez.getControlPoint(0)) || current.Item2.Item2.Equals(bez.getControlPoint(0)))
                         besidebezs.Add(current);
                 }
                 
                 if(besidebezs.Count > 1) ExceptionLogger.LogException(new NotImplementedException());
-                foreach ((PolyBezier, (Point, Point)) besidebez in besidebezs)
+                foreach ((PolyBezier, (Point, Point)) current in besidebezs)
                 {
-                    var current = besidebez;
                     if(current.Item1.id != 0)
                     {
                         if (current.Item2.Item1.Equals(bez.getControlPoint(0)))
@@ -97,32 +95,26 @@ namespace CurvedNonogramsGenerator
                 {
 
                     List<(PolyBezier, (Point, Point))> besidebezs = new List<(PolyBezier, (Point, Point))>();
-                    foreach ((PolyBezier, (Point, Point)) before in polybezierendpoints)
+                    foreach ((PolyBezier, (Point, Point)) current in polybezierendpoints)
                     {
-                        var current = before;
                         if (bezier.PolyBezier != current.Item1)
                         {
                             var checkpts = new List<Point> { current.Item2.Item1, current.Item2.Item2 };
                             foreach (Point bez_besidept in checkpts)
                             {
-                                Point p1 = cpts[i];
-                                Point p2 = bez_besidept;
-                                if (p1.Equals(p2)) besidebezs.Add(current);
+                                if (cpts[i].Equals(bez_besidept)) besidebezs.Add(current);
                             }
                         }
                     }
-                    foreach((PolyBezier, (Point, Point)) before in besidebezs)
+                    foreach((PolyBezier, (Point, Point)) current in besidebezs)
                     {
-                        var current = before;
                         {
                             var checkpts = new List<Point> { current.Item2.Item1, current.Item2.Item2 };
                             foreach (Point bez_besidept in checkpts)
                             {
-                                Point p1 = cpts[i];
-                                Point p2 = bez_besidept;
-                                if (p1.Equals(p2))
+                                if (cpts[i].Equals(bez_besidept))
                                 {
-                                    Point EECptonbez = p1;
+                                    Point EECptonbez = cpts[i];
 
                                     Bezier curvesbesidebez;
                                     Bezier left, right;
@@ -149,9 +141,8 @@ namespace CurvedNonogramsGenerator
                                         else
                                         {
                                             bezier.PolyBezier.Mirror();
-                                            foreach ((PolyBezier, (Point, Point)) after in polybezierendpoints)
+                                            foreach ((PolyBezier, (Point, Point)) current2 in polybezierendpoints)
                                             {
-                                                var current2 = after;
                                                 if (current2.Item1 == bezier.PolyBezier)
                                                 {
                                                     polybezierendpoints.Remove(current2);
@@ -173,9 +164,8 @@ namespace CurvedNonogramsGenerator
                                             {
                                                 
                                                 bezier.PolyBezier.InsertCurve(0, bezier);
-                                                foreach ((PolyBezier, (Point, Point)) after in polybezierendpoints)
+                                                foreach ((PolyBezier, (Point, Point)) current2 in polybezierendpoints)
                                                 {
-                                                    var current2 = after;
                                                     if (current2.Item1 == bezier.PolyBezier)
                                                     {
                                                         polybezierendpoints.Remove(current2);
@@ -187,9 +177,8 @@ namespace CurvedNonogramsGenerator
                                             else
                                             {
                                                 bezier.PolyBezier.AddCurve(bezier);
-                                                foreach ((PolyBezier, (Point, Point)) after in polybezierendpoints)
+                                                foreach ((PolyBezier, (Point, Point)) current2 in polybezierendpoints)
                                                 {
-                                                    var current2 = after;
                                                     if (current2.Item1 == bezier.PolyBezier)
                                                     {
                                                         polybezierendpoints.Remove(current2);
@@ -201,9 +190,8 @@ namespace CurvedNonogramsGenerator
                                         }
                                         else if (bezier.PolyBezier != curvesbesidebez.PolyBezier)
                                         {
-                                            foreach ((PolyBezier, (Point, Point)) after in polybezierendpoints)
+                                            foreach ((PolyBezier, (Point, Point)) current2 in polybezierendpoints)
                                             {
-                                                var current2 = after;
                                                 if (current2.Item1 == bezier.PolyBezier)
                                                 {
                                                     polybezierendpoints.Remove(current2);
@@ -215,9 +203,8 @@ namespace CurvedNonogramsGenerator
                                             {
                                                 
                                                 curvesbesidebez.PolyBezier.InsertCurveRange(0, bezier.PolyBezier.getCurves());
-                                                foreach ((PolyBezier, (Point, Point)) after in polybezierendpoints)
+                                                foreach ((PolyBezier, (Point, Point)) current2 in polybezierendpoints)
                                                 {
-                                                    var current2 = after;
                                                     if (current2.Item1 == curvesbesidebez.PolyBezier)
                                                     {
                                                         polybezierendpoints.Remove(current2);
@@ -229,9 +216,8 @@ namespace CurvedNonogramsGenerator
                                             else
                                             {
                                                 curvesbesidebez.PolyBezier.AddCurveRange(bezier.PolyBezier.getCurves());
-                                                foreach ((PolyBezier, (Point, Point)) after in polybezierendpoints)
+                                                foreach ((PolyBezier, (Point, Point)) current2 in polybezierendpoints)
                                                 {
-                                                    var current2 = after;
                                                     if (current2.Item1 == curvesbesidebez.PolyBezier)
                                                     {
                                                         polybezierendpoints.Remove(current2);

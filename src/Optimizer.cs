@@ -86,7 +86,6 @@ namespace CurvedNonogramsGenerator
                 ExceptionLogger.LogException(new Exception("Arrangement is null"));
             }
             BezierArrangement copy = BezierArrangement.CopyArrangement(arrangement);
-            DCEL dcel = copy.dcel;
 
             if (!IntegrityChecker.CheckEverything(copy, false))
             {
@@ -200,7 +199,6 @@ namespace CurvedNonogramsGenerator
                     arrangement.curves.Add(randBez);
                     arrangement.curves.Remove(randBez);
                     added = arrangement.AddCurve(randBez, false);
-                    DCEL dc = arrangement.dcel;
                     valid = added && IntegrityChecker.CheckEverything(arrangement, false);
                 }
                 else

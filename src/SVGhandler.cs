@@ -92,10 +92,8 @@ namespace CurvedNonogramsGenerator
             }
             red.Transform(usedtransform.Copy());
 
-            var backupselfwidth = xfactor * scalefactor;
-            WIDTH = backupselfwidth.ToString(cult);
-            backupselfwidth = yfactor * scalefactor;
-            HEIGHT = backupselfwidth.ToString(cult);
+            WIDTH = (xfactor * scalefactor).ToString(cult);
+            HEIGHT = (yfactor * scalefactor).ToString(cult);
 
             List<Bezier> curves = new List<Bezier>();
             List<Bezier> optimcurves = new List<Bezier>();
