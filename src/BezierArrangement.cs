@@ -838,7 +838,7 @@ namespace CurvedNonogramsGenerator
                             Point close = points[k - 1];
                             Point overlapping = b[tmid];
                             if (Math.Abs(GeomOperations.VectorAngle(overlapping, origin, overlapping, close) - 180) > ECESPLITCURVETHRESHOLD) {
-                                if (candidates.Count == 0 || tmid - candidates.Last().Item2 > 0.02) {
+                                if (candidates.Count == 0 || tmid - candidates.Last().Item2 > 2) {
                                     candidates.Add((tmid, tmid));
                                 } else {
                                     var m = (candidates.Last().Item1, tmid);

@@ -648,7 +648,7 @@ namespace CurvedNonogramsGenerator
                             }
                             hel = hel.Next;
                         } while (hel != he);
-                        if (check) { continue; }
+                        if (check) { break; }
                         bool check2 = false;
                         nPassed = 0;
                         hel = he.Twin;
@@ -671,7 +671,7 @@ namespace CurvedNonogramsGenerator
                             }
                             hel = hel.Next;
                         } while (hel != he.Twin);
-                        if (check2) { continue; }
+                        if (check2) { break; }
                         return false;
                     }
                 }

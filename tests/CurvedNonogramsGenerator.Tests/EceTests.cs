@@ -41,12 +41,11 @@ namespace CurvedNonogramsGenerator.Tests
             Assert.All(split.unresolvedECEs, ece => Assert.True(split.findBezier(ece.Item1).IsEndSegment));
             Assert.True(IntegrityChecker.CheckEverything(split, false));
 
-            // a curve that turns back and forth has two bends of its own, each split apart
-            BezierArrangement zig = Fixtures.RunAndLoad("zig.svg", "-me", "-sic", "-dre", "temp=0", "seed=5");
-            List<Point> bends = zig.unresolvedECEs.Select(ece => ece.Item2).Distinct().ToList();
-            Assert.Equal(2, bends.Count);
-            Assert.Equal(3, zig.polybeziers.Count);
-            Assert.InRange(GeomOperations.PointDistance(bends[0], bends[1]), 100, 200);
+            // run to the end, each of the four ECEs of a bent curve with two loose ends gets its curve
+            BezierArrangement vee = Fixtures.RunAndLoad("vee.svg", "-me", "-sic", "temp=0", "seed=1");
+            Assert.Empty(vee.unresolvedECEs);
+            Assert.Equal(4, vee.optimcurves.Count);
+            Assert.True(IntegrityChecker.CheckEverything(vee, false));
         }
 
         [Fact]

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Threading.Tasks;
 using Xunit;
 
 // Program keeps its settings in statics: the tests run one at a time.
@@ -67,9 +68,14 @@ namespace CurvedNonogramsGenerator.Tests
             using (Process process = Process.Start(start))
             {
                 process.StandardInput.Close();
-                string output = process.StandardOutput.ReadToEnd();
-                Assert.True(process.WaitForExit(600000), "the program did not end");
-                return output;
+                Task<string> output = process.StandardOutput.ReadToEndAsync();
+                bool ended = process.WaitForExit(120000);
+                if (!ended)
+                {
+                    process.Kill(true);
+                }
+                Assert.True(ended, "the program did not end");
+                return output.Result;
             }
         }
 
